@@ -43,7 +43,11 @@ namespace Microsoft.Xna.Framework.Content
                     if (typeof(T) == typeof(Texture2D))
                         asset = LoadTexture(path + ".png");
                     else if (typeof(T) == typeof(SpriteFont))
-                        asset = SpriteFont.FromDescription(path + ".spritefont");
+                    {
+                        SpriteFont font = SpriteFont.FromDescription(path + ".spritefont");
+                        font.Name = Path.GetFileName(assetName);
+                        asset = font;
+                    }
                     else
                         throw new ContentLoadException("Cannot load " + typeof(T).Name + " assets");
                 }

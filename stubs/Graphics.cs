@@ -181,6 +181,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public int LineSpacing { get; set; }
         public float Spacing { get; set; }
+        internal string Name;
 
         public Vector2 MeasureString(string text)
         {
@@ -207,6 +208,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         static readonly object frameLock = new object();
         static readonly List<string> frameTexts = new List<string>();
+        static SpriteFont lastFont;
         static DateTime lastPrint = DateTime.MinValue;
 
         // Text drawn in the last finished frame, joined by " | ", and the number of finished frames.
@@ -230,6 +232,7 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 LastFrameText = string.Join(" | ", frameTexts);
                 frameTexts.Clear();
+                lastFont = null;
                 FrameCount++;
                 if (LastFrameText.Length > 0 && DateTime.UtcNow - lastPrint >= TimeSpan.FromSeconds(1))
                 {
@@ -280,7 +283,11 @@ namespace Microsoft.Xna.Framework.Graphics
                 throw new ArgumentNullException(nameof(text));
             if (text.Length > 0)
                 lock (frameLock)
-                    frameTexts.Add(text.Replace("\r", "").Replace('\n', ' '));
+                {
+                    // A change of font is shown as <font>, so a highlighted menu entry can be told.
+                    frameTexts.Add((spriteFont != lastFont ? "<" + spriteFont.Name + "> " : "") + text.Replace("\r", "").Replace('\n', ' '));
+                    lastFont = spriteFont;
+                }
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)

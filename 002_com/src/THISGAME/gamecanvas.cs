@@ -949,9 +949,9 @@ namespace THISGAME
             }
         }
 
-        bool ISTRIAL;
+        public bool ISTRIAL;
         public bool canSendMessage;
-        private bool CANBUY;
+        public bool CANBUY;
         public static bool BUYMENOW;
 
         #region EXIT

@@ -12,6 +12,7 @@ using Sasquatch.fx;
 using Sasquatch.helpers;
 using Sasquatch.helpers.awards;
 using Sasquatch.helpers.Highscores2;
+using input = Sasquatch.helpers.input;
 
 
 namespace THISGAME

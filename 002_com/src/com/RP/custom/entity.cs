@@ -135,7 +135,7 @@ namespace com.RP.custom {
 			int row = y/collision_layer.getCellHeight();
 			if(col < 0 || col >= collision_layer.getColumns()) return 0;
 			if(row < 0 || row >= collision_layer.getRows()) return 0;
-			return this.THISGAME.gamecanvas.entityMap[col, row];
+			return THISGAME.gamecanvas.entityMap[col, row];
 		}
 		
 		public void setDirection(int direction) {

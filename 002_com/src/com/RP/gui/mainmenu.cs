@@ -205,7 +205,7 @@ namespace com.RP.gui
 				}
 			}, "", true);
 			// Starts disabled. init and userinput enable it only in a trial that can be bought.
-			mainMenu[9] = new menuVoice("BuyMe", delegate() { if (canvas.CANBUY && canvas.ISTRIAL) canvas.BUYMENOW = true; }, "", false);
+			mainMenu[9] = new menuVoice("BuyMe", delegate() { if (canvas.CANBUY && canvas.ISTRIAL) gamecanvas.BUYMENOW = true; }, "", false);
 			mainMenu[10] = new menuVoice("Quit", delegate() 
 			                             {
 				// Full versions quit at once. A trial quits only after both modes have been
@@ -1143,7 +1143,7 @@ namespace com.RP.gui
 				{
 					if (gac == GameCanvas.KEY_X)
 					{
-						canvas.BUYMENOW = true;
+						gamecanvas.BUYMENOW = true;
 					}
 					
 					if (gac == GameCanvas.KEY_Y)
