@@ -27,7 +27,7 @@ public sealed class GameDriver : IDisposable
         SaveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "nbg-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("XNA_SAVE_DIR", SaveDir);
         GamePad.TerminalInput = false;
-        GamePad.SetState(PlayerIndex.One, new GamePadState());
+        GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0));
         // What Program.Main sets before the game is built.
         GameConstants.IsFullScreen = false;
         GameConstants.BackBufferW = GameConstants.ScreenW = 1280;
@@ -68,7 +68,7 @@ public sealed class GameDriver : IDisposable
     {
         GamePad.SetState(PlayerIndex.One, state);
         Frames(frames);
-        GamePad.SetState(PlayerIndex.One, new GamePadState());
+        GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0));
     }
 
     public void Press(params Buttons[] buttons)

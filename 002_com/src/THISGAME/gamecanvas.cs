@@ -2557,7 +2557,7 @@ namespace THISGAME
 
                         // The "tap" prompt shows only on the first level while accelerating, once
                         // the countdown has passed SET and there has been no false start.
-                        if (ACCELERATE && TRUELEVEL == 0 && !isBonusGame && !runners[0].isFALSESTART && StarteR_STATUS != StarteR_READY && StarteR_STATUS != StarteR_SET)
+                        if (ACCELERATE && runners != null && TRUELEVEL == 0 && !isBonusGame && !runners[0].isFALSESTART && StarteR_STATUS != StarteR_READY && StarteR_STATUS != StarteR_SET)
                             paintMessage(g, 0);
                     }
 
