@@ -26,7 +26,7 @@ public class OneButtonTests
                            int.Parse(m.Groups[4].Value), int.Parse(m.Groups[5].Value) };
     }
 
-    static void Until(GameDriver d, int ms, Func<bool> reached, string what)
+    internal static void Until(GameDriver d, int ms, Func<bool> reached, string what)
     {
         Stopwatch w = Stopwatch.StartNew();
         while (!reached())

@@ -7,7 +7,6 @@ using System.Threading;
 using javax.microedition.lcdui.game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Sasquatch.fx;
 using Sasquatch.helpers;
@@ -35,16 +34,6 @@ public class ResilienceTests
         Players.P.Clear();
         foreach (string e in new string[] { "SignedIn", "SignedOut" })
             typeof(SignedInGamer).GetField(e, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-    }
-
-    static void Until(GameDriver d, int ms, Func<bool> reached, string what)
-    {
-        Stopwatch w = Stopwatch.StartNew();
-        while (!reached())
-        {
-            Assert.True(w.ElapsedMilliseconds < ms, "Not reached in " + ms + " ms: " + what + "\nScreen: " + GameDriver.Screen);
-            d.Frames(1);
-        }
     }
 
     /// <summary>
@@ -90,7 +79,7 @@ public class ResilienceTests
         File.Move(xgs, xgs + ".away");
         GamePad.TerminalInput = false;
         GamePad.SetState(PlayerIndex.One, Released);
-        Thread main = new Thread(() => typeof(theNoButtonGame).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }));
+        Thread main = new Thread(() => typeof(theNoButtonGame).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] })) { IsBackground = true };
         try
         {
             main.Start();
@@ -203,11 +192,11 @@ public class ResilienceTests
     /// <summary>Once the game turns to preset to, bloom passes through mixes of the two for the 600 ms the game asks.</summary>
     static void Blend(GameDriver d, BloomComponent bloom, int from, int to)
     {
-        Until(d, 15000, () => GameConstants.BLOOMSETTING == to, "preset " + to);
+        OneButtonTests.Until(d, 15000, () => GameConstants.BLOOMSETTING == to, "preset " + to);
         float a = BloomSettings.PresetSettings[from].BloomIntensity, b = BloomSettings.PresetSettings[to].BloomIntensity;
         bool mixed = false;
         Stopwatch w = Stopwatch.StartNew();
-        Until(d, 3000, () =>
+        OneButtonTests.Until(d, 3000, () =>
         {
             float v = bloom.Settings.BloomIntensity;
             mixed |= v > Math.Min(a, b) && v < Math.Max(a, b);
