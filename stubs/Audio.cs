@@ -148,10 +148,15 @@ namespace Microsoft.Xna.Framework.Audio
     // A cue plays once: from prepared, through playing (maybe paused), to stopped. Silent, so it plays until stopped.
     public class Cue : IDisposable
     {
+        // Test view: the latest cue taken of each name.
+        internal static readonly Dictionary<string, Cue> Latest = new Dictionary<string, Cue>();
+
         internal Cue(string name)
         {
             Name = name;
             IsPrepared = true;
+            lock (Latest)
+                Latest[name] = this;
         }
 
         public string Name { get; private set; }

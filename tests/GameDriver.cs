@@ -21,9 +21,11 @@ public sealed class GameDriver : IDisposable
 {
     public readonly theNoButtonGame Game;
     public readonly string SaveDir;
+    readonly bool ownSaveDir;
 
     public GameDriver(string saveDir = null)
     {
+        ownSaveDir = saveDir == null;
         SaveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "nbg-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("XNA_SAVE_DIR", SaveDir);
         GamePad.TerminalInput = false;
@@ -92,6 +94,8 @@ public sealed class GameDriver : IDisposable
         Game.Dispose();
         GamePad.ClearState(PlayerIndex.One);
         Environment.SetEnvironmentVariable("XNA_SAVE_DIR", null);
-        try { Directory.Delete(SaveDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        // A folder the test passed in is the test's to delete (a second game may read it).
+        if (ownSaveDir)
+            try { Directory.Delete(SaveDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
 }
