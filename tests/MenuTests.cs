@@ -73,4 +73,82 @@ public class MenuTests
             gamesounds.managesounds(true, true);
         }
     }
+    [Fact]
+    public void HelpAndCreditsBoxesGrowInStayOnUpDownAndShrinkOutOnA()
+    {
+        using (GameDriver d = new GameDriver())
+        {
+            d.ToMainMenu();
+            Select(d, "What I need to play?");
+            // The menu goes at once; the text shows only once the box has grown.
+            d.WaitFor(1000, Stripe);
+            Assert.DoesNotContain("Start Game", GameDriver.Screen);
+            d.WaitFor(2000, "HE NO BUTTON GAME", "WARNING: not all the controllers");
+            d.Press(Buttons.DPadDown);
+            d.Press(Buttons.DPadUp);
+            Assert.Contains("WARNING: not all the controllers", GameDriver.Screen);
+
+            // A on the last (only) page closes it: it shrinks without text, then the menu is back.
+            d.Press(Buttons.A);
+            Assert.DoesNotContain("WARNING", GameDriver.Screen);
+            d.WaitFor(2000, "<fonts_on> What I need to play? |");
+
+            Select(d, "Credits");
+            d.WaitFor(2000, "ODE: MARK DELLER", "OUNDTRACK: OWEN TRAVIS");
+            d.Press(Buttons.A);
+            d.WaitFor(2000, "<fonts_on> Credits |");
+        }
+    }
+
+    [Fact]
+    public void YOnTheMainMenuOpensTheComposeMessageGuide()
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        try
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToMainMenu();
+                d.WaitFor(2000, "TELL A FRIEND");
+                Console.SetOut(output);
+                d.Press(Buttons.Y);
+            }
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("Guide: message from player One: Play with THE NO BUTTON GAME", output.ToString());
+    }
+
+    [Fact]
+    public void TheTextStripeScrollsUnderTheMenuAndHidesInTutorialModeMenuAndPlay()
+    {
+        using (GameDriver d = new GameDriver())
+        {
+            d.ToMainMenu();
+            d.WaitFor(3000, "Start Game", Stripe + " The No Button Game v1.1");
+            // The first announcement scrolls out, the next one comes in.
+            d.WaitFor(20000, "Start Game", Stripe + " Playing NO BUTTON MODE");
+
+            Select(d, "Tutorial");
+            d.WaitFor(2000, "PREPARATION:");
+            Assert.DoesNotContain(Stripe, GameDriver.Screen);
+            d.Press(Buttons.B);
+            d.WaitFor(2000, "Start Game", Stripe);
+
+            d.Press(Buttons.DPadUp);
+            Select(d, "Start Game");
+            d.WaitFor(2000, "SELECT | BACK");
+            Assert.DoesNotContain(Stripe, GameDriver.Screen);
+            d.Press(Buttons.DPadRight);
+            d.Press(Buttons.A);
+            d.WaitFor(10000, "tage 1: Easy one.");
+            Assert.DoesNotContain(Stripe, GameDriver.Screen);
+            d.Press(Buttons.A);
+            d.WaitFor(3000, "STAGE 1 - LEVEL 1");
+            Assert.DoesNotContain(Stripe, GameDriver.Screen);
+        }
+    }
 }

@@ -627,7 +627,7 @@ namespace com.RP.gui
 					
 					if ((menumode!=MODEMENUMODE) && (menumode!=MODEMENUMODEBONUSGAME))
 					{
-						
+						TextStripe.paintAnnouncements = true;
 						// i indexes the full array to match menuIdx. t1 counts only enabled rows,
 						// so disabled entries leave no gap. Rows are font height / 1.4 apart.
 						int i = 0, t1 = 0;
