@@ -151,4 +151,56 @@ public class MenuTests
             Assert.DoesNotContain(Stripe, GameDriver.Screen);
         }
     }
+    [Fact]
+    public void AFinishedLevelIsStoredAndContinueResumesItAlsoAfterARestart()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "nbg-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            int[] next;
+            using (GameDriver d = new GameDriver(dir))
+            {
+                OneButtonTests.StartOneButton(d);
+                OneButtonTests.PastCountdown(d);
+                OneButtonTests.SprintTo(d, 360, null);
+                Stopwatch w = Stopwatch.StartNew();
+                while (!GameDriver.Screen.Contains("time bonus: "))
+                {
+                    Assert.True(w.ElapsedMilliseconds < 60000, "No finish\nScreen: " + GameDriver.Screen);
+                    d.Press(Buttons.A);
+                }
+                d.WaitFor(15000, "tage 2: A long long run.");
+                next = OneButtonTests.Hud();
+                Match m = Regex.Match(awards.getData(), @"^1;(\d+);(\d+);False;");
+                Assert.True(m.Success, awards.getData());
+                // The HUD adds the distance of the start cell, 10.
+                Assert.Equal(next[4], 10 + int.Parse(m.Groups[1].Value));
+                Assert.Equal(next[1] * 60 + next[2], 60 + int.Parse(m.Groups[2].Value));
+
+                d.Press(Buttons.A);
+                d.WaitFor(3000, "STAGE 2 - LEVEL 2");
+                d.Press(Buttons.Start);
+                d.WaitFor(1000, "Exit Game");
+                d.Press(Buttons.DPadDown);
+                d.Press(Buttons.DPadDown);
+                d.Press(Buttons.A);
+                d.WaitFor(3000, "Start Game", "Continue");
+            }
+
+            // Closing saved it; the next start offers Continue, which resumes stage 2 as it began.
+            using (GameDriver d = new GameDriver(dir))
+            {
+                d.ToMainMenu();
+                Select(d, "Continue");
+                d.WaitFor(10000, "tage 2: A long long run.");
+                // The record keeps whole seconds.
+                int[] h = OneButtonTests.Hud();
+                Assert.Equal(new int[] { next[1], next[2], next[4] }, new int[] { h[1], h[2], h[4] });
+            }
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
 }
