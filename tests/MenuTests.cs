@@ -203,4 +203,40 @@ public class MenuTests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
     }
+    [Fact]
+    public void BonusGameOpensWhenUnlockedAndPostsTheTimeUnderBonusGame()
+    {
+        using (GameDriver d = new GameDriver())
+        {
+            d.ToMainMenu();
+            Select(d, "Bonus Game");
+            d.WaitFor(2000, "Unlock all the awards");
+            d.Press(Buttons.A);
+            d.WaitFor(2000, "<fonts_on> Bonus Game |");
+
+            // OVERLORD unlocks it on the next input.
+            awards.notifyAwardAchieved(6);
+            d.Press(Buttons.DPadUp);
+            Select(d, "Bonus Game");
+            d.WaitFor(2000, "SELECT | BACK");
+            Assert.Contains("BONUSGAME", awards.getAwardsAchieved());
+            d.Press(Buttons.DPadRight);
+            d.Press(Buttons.A);
+            d.WaitFor(10000, "onus Game: A speed run.");
+            d.Press(Buttons.A);
+            d.WaitFor(3000, "BONUS STAGE");
+            OneButtonTests.PastCountdown(d);
+
+            Stopwatch w = Stopwatch.StartNew();
+            while (!GameDriver.Screen.Contains("YOUR TIME"))
+            {
+                Assert.True(w.ElapsedMilliseconds < 90000, "No finish\nScreen: " + GameDriver.Screen);
+                d.Press(Buttons.A);
+            }
+            d.Frames(10);
+            double time = double.Parse(Regex.Match(GameDriver.Screen, @"YOUR TIME \| <fonts_big_off> ([\d.]+)").Groups[1].Value);
+            d.WaitFor(15000, "Start Game");
+            Assert.Equal(-(int)Math.Round(time * 1000), Storage.Instance.GetHighscores("BONUS GAME")[0].Score);
+        }
+    }
 }
