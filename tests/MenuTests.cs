@@ -239,4 +239,20 @@ public class MenuTests
             Assert.Equal(-(int)Math.Round(time * 1000), Storage.Instance.GetHighscores("BONUS GAME")[0].Score);
         }
     }
+    [Fact]
+    public void TheTutorialBeforeAFirstNoButtonBonusGameStartsTheBonusStage()
+    {
+        using (GameDriver d = new GameDriver())
+        {
+            d.ToMainMenu();
+            awards.notifyAwardAchieved(6);
+            Select(d, "Bonus Game");
+            d.WaitFor(2000, "SELECT | BACK");
+            d.Press(Buttons.A);
+            d.WaitFor(2000, "PREPARATION:");
+            for (int i = 0; i < 12 && GameDriver.Screen.Contains("HOW TO PLAY"); i++)
+                d.Press(Buttons.A);
+            d.WaitFor(15000, "onus Game: A speed run.");
+        }
+    }
 }

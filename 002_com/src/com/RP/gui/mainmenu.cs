@@ -1005,7 +1005,7 @@ namespace com.RP.gui
 					{
 						startGameAfterTutorial = false;
 						
-						newGame(false,true,isBonusGame); 
+						newGame(false,true,menumode == MODEMENUMODEBONUSGAME); 
 					}
 				}
 				
