@@ -6,7 +6,6 @@ using com.RP.custom.media;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Sasquatch.helpers.Highscores2;
-using THISGAME;
 using Xunit;
 using awards = Sasquatch.helpers.awards.awards;
 
