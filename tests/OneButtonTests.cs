@@ -17,7 +17,7 @@ public class OneButtonTests
     static readonly Regex HUD = new Regex(@"<led_numbers_r> (\d+) \| <led_numbers> (\d\d) \| (\d\d) \| (\d) \| (\d{7})");
 
     /// <summary>The HUD as {speed, minutes, seconds, tenths, distance}, or null when not drawn.</summary>
-    static int[] Hud()
+    internal static int[] Hud()
     {
         Match m = HUD.Match(GameDriver.Screen);
         if (!m.Success)
