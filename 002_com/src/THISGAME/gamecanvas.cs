@@ -1017,7 +1017,7 @@ namespace THISGAME
                 if (TAPTAPMODE)
                 {
                     menu.showLastScore(lastScore, "N0 BUTTON");
-                    menu.restart("NO BUTTON");
+                    menu.restart("N0 BUTTON");
                 }
                 else
                 {
