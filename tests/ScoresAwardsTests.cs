@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Sasquatch.helpers.Highscores2;
 using THISGAME;
 using Xunit;
 using awards = Sasquatch.helpers.awards.awards;
@@ -53,12 +52,14 @@ public class ScoresAwardsTests
     [Fact]
     public void ATapModeScoreOpensTheScoreboardOnItsListAndIsStillListedAfterARestart()
     {
+        // The tutorial offered before the first tap-mode game is another job's (and static).
+        FieldInfo tutorialDone = typeof(com.RP.gui.mainmenu).GetField("TUTORIALDONE", BindingFlags.NonPublic | BindingFlags.Static);
+        object wasDone = tutorialDone.GetValue(null);
+        tutorialDone.SetValue(null, true);
         GameDriver d = new GameDriver();
         try
         {
             d.ToMainMenu();
-            // The tutorial offered before the first tap-mode game is another job's (and static).
-            typeof(com.RP.gui.mainmenu).GetField("TUTORIALDONE", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
             d.Press(Buttons.A);
             d.WaitFor(3000, "BACK");
             d.Press(Buttons.A);
@@ -91,6 +92,7 @@ public class ScoresAwardsTests
         finally
         {
             d.Dispose();
+            tutorialDone.SetValue(null, wasDone);
         }
     }
 
@@ -157,9 +159,15 @@ public class ScoresAwardsTests
             d.ToMainMenu();
             DebugLog(d, "LoadComplete", "Retrying Connection", "Session Established: Player One", "GamerJoined: Player One");
             SignedInGamer.SignOut(PlayerIndex.One);
-            d.Frames(10);
-            DebugLog(d, "GamerLeft: Player One", "Session Disconnected");
-            SignedInGamer.SignIn(PlayerIndex.One);
+            try
+            {
+                d.Frames(10);
+                DebugLog(d, "GamerLeft: Player One", "Session Disconnected");
+            }
+            finally
+            {
+                SignedInGamer.SignIn(PlayerIndex.One);
+            }
         }
     }
 
