@@ -1017,7 +1017,7 @@ namespace THISGAME
                 if (TAPTAPMODE)
                 {
                     menu.showLastScore(lastScore, "N0 BUTTON");
-                    menu.restart("NO BUTTON");
+                    menu.restart("N0 BUTTON");
                 }
                 else
                 {
@@ -2618,7 +2618,8 @@ namespace THISGAME
 
                     // Place-pad countdown: the screen is dimmed and the runner hidden for 10 s,
                     // showing the seconds left. The stopwatch and theme resume at the end only if
-                    // the countdown is not running, since the countdown starts the clock itself.
+                    // the run had started and the countdown is not running, since the countdown
+                    // starts the clock itself.
                     if (placeYourPadNowMessage)
                     {
                         g.setColor(0xBB000000);
@@ -2629,7 +2630,7 @@ namespace THISGAME
                         if ((diff / 1000) >= 10)
                         {
                             placeYourPadNowMessage = false;
-                            if (!StarteR)
+                            if (!StarteR && firsttimego)
                             {
                                 stopwatch_player.Start();
                                 gs.resumeTheme();
