@@ -943,7 +943,7 @@ namespace com.RP.gui
 					case 4:
 						if(weakTap > 7)
 						{
-							weakTap=0; strongTap=0;
+							weakTap=0; strongTap=0;doubleTap=0;
 							
 							tutorialstep ++;
 							slideup=400;
