@@ -22,8 +22,9 @@ namespace Sasquatch.helpers.input
         private const float MINJOLT = 0.2f, JOLTSTEP = 0.5f;
         /// <summary>
         /// Milliseconds a knocked stick needs to settle. Jolts within this time of a tap's first
-        /// jolt (the stick springing back) belong to that tap, and the stick is not read as a
-        /// direction until this time has passed since the last jolt.
+        /// jolt belong to that tap, and the stick is not read as a direction until this time has
+        /// passed since the last jolt. A jolt back towards rest (the stick springing back) is
+        /// never a tap, however late it is seen.
         /// </summary>
         private const int SETTLE = 100;
         private const float STICKPUSH = 0.5f;
@@ -82,9 +83,10 @@ namespace Sasquatch.helpers.input
             GamePadState raw = GamePad.GetState(index, GamePadDeadZone.None);
             state = GamePad.GetState(index, DeadZone);
             float jolt = Math.Max((raw.ThumbSticks.Left - lastLeft).Length(), (raw.ThumbSticks.Right - lastRight).Length());
+            bool away = raw.ThumbSticks.Left.Length() > lastLeft.Length() || raw.ThumbSticks.Right.Length() > lastRight.Length();
             if (polled && jolt >= MINJOLT)
             {
-                if (now - lastTapJolt > SETTLE)
+                if (away && now - lastTapJolt > SETTLE)
                 {
                     addTap(1 + (int)(jolt / JOLTSTEP), now);
                     lastTapJolt = now;
