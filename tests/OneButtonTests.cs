@@ -17,7 +17,7 @@ public class OneButtonTests
     static readonly Regex HUD = new Regex(@"<led_numbers_r> (\d+) \| <led_numbers> (\d\d) \| (\d\d) \| (\d) \| (\d{7})");
 
     /// <summary>The HUD as {speed, minutes, seconds, tenths, distance}, or null when not drawn.</summary>
-    static int[] Hud()
+    internal static int[] Hud()
     {
         Match m = HUD.Match(GameDriver.Screen);
         if (!m.Success)
@@ -26,7 +26,7 @@ public class OneButtonTests
                            int.Parse(m.Groups[4].Value), int.Parse(m.Groups[5].Value) };
     }
 
-    static void Until(GameDriver d, int ms, Func<bool> reached, string what)
+    internal static void Until(GameDriver d, int ms, Func<bool> reached, string what)
     {
         Stopwatch w = Stopwatch.StartNew();
         while (!reached())
@@ -49,7 +49,7 @@ public class OneButtonTests
         d.WaitFor(3000, "STAGE 1 - LEVEL 1");
     }
 
-    static void PastCountdown(GameDriver d)
+    internal static void PastCountdown(GameDriver d)
     {
         Until(d, 8000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_GO, "GO");
         Until(d, 3000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_DISABLED, "the end of GO");
