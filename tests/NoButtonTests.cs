@@ -44,13 +44,23 @@ public class NoButtonTests
         typeof(com.RP.gui.mainmenu).GetField("TUTORIALDONE", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, done);
     }
 
-    /// <summary>Start Game, Tap: the place-your-pad countdown over the welcome box.</summary>
-    static void StartTap(GameDriver d)
+    /// <summary>Start Game, Tap: the tutorial first, unless done.</summary>
+    static void StartTap(GameDriver d, bool tutorialDone)
     {
+        TutorialDone(tutorialDone);
         d.ToMainMenu();
         d.Press(Buttons.A);
         d.WaitFor(3000, "BACK");
         d.Press(Buttons.A);
+    }
+
+    /// <summary>The place-your-pad countdown over the welcome box, to its end.</summary>
+    static void PastPlaceYourPad(GameDriver d)
+    {
+        StartTap(d, true);
+        d.WaitFor(10000, "tage 1: Easy one.");
+        Assert.True(Countdown, GameDriver.Screen);
+        OneButtonTests.Until(d, 14000, () => !Countdown, "the end of the countdown");
     }
 
     [Fact]
@@ -58,8 +68,7 @@ public class NoButtonTests
     {
         using (GameDriver d = new GameDriver())
         {
-            TutorialDone(false);
-            StartTap(d);
+            StartTap(d, false);
             d.WaitFor(3000, "PREPARATION:");
             d.Press(Buttons.A);
             d.WaitFor(3000, "STEP 1:");
@@ -96,11 +105,7 @@ public class NoButtonTests
     {
         using (GameDriver d = new GameDriver())
         {
-            TutorialDone(true);
-            StartTap(d);
-            d.WaitFor(10000, "tage 1: Easy one.");
-            Assert.True(Countdown, GameDriver.Screen);
-            OneButtonTests.Until(d, 14000, () => !Countdown, "the end of the countdown");
+            PastPlaceYourPad(d);
             d.Frames(60);
             // 45 s as in ONE BUTTON mode and 30 s more, and the clock waits for GO.
             Assert.Equal(new int[] { 0, 1, 15, 0 }, OneButtonTests.Hud()[..4]);
@@ -141,10 +146,7 @@ public class NoButtonTests
     {
         using (GameDriver d = new GameDriver())
         {
-            TutorialDone(true);
-            StartTap(d);
-            d.WaitFor(10000, "tage 1: Easy one.");
-            OneButtonTests.Until(d, 14000, () => !Countdown, "the end of the countdown");
+            PastPlaceYourPad(d);
             Tap(d, WEAK, 200);
             OneButtonTests.PastCountdown(d);
             Taps(d, WEAK, 10, 200);
