@@ -36,8 +36,9 @@ public sealed class GameDriver : IDisposable
         GameConstants.BackBufferH = GameConstants.ScreenH = 720;
         GameConstants.ScreenScaleX = GameConstants.ScreenScaleY = 1f;
         GameConstants.FPS = 60;
-        // A box left open by an earlier game is static in the menu.
+        // A box left open and the tutorial seen by an earlier game are static in the menu.
         typeof(com.RP.gui.mainmenu).GetField("message", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(com.RP.gui.mainmenu).GetField("TUTORIALDONE", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Game = new theNoButtonGame();
         Game.StartForTests();
     }

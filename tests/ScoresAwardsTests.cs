@@ -52,11 +52,9 @@ public class ScoresAwardsTests
     [Fact]
     public void ATapModeScoreOpensTheScoreboardOnItsListAndIsStillListedAfterARestart()
     {
-        // The tutorial offered before the first tap-mode game is another job's (and static).
-        FieldInfo tutorialDone = typeof(com.RP.gui.mainmenu).GetField("TUTORIALDONE", BindingFlags.NonPublic | BindingFlags.Static);
-        object wasDone = tutorialDone.GetValue(null);
-        tutorialDone.SetValue(null, true);
         GameDriver d = new GameDriver();
+        // The tutorial offered before the first tap-mode game is another job's.
+        typeof(com.RP.gui.mainmenu).GetField("TUTORIALDONE", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         try
         {
             d.ToMainMenu();
@@ -92,7 +90,6 @@ public class ScoresAwardsTests
         finally
         {
             d.Dispose();
-            tutorialDone.SetValue(null, wasDone);
         }
     }
 

@@ -126,6 +126,12 @@ public class TrialTests : IDisposable
             d.Press(Buttons.A);
         }
         d.WaitFor(15000, "STAGE 1 - LEVEL 1");
+        ExitGame(d);
+    }
+
+    /// <summary>START, then Exit Game from the pause menu, back to the main menu.</summary>
+    static void ExitGame(GameDriver d)
+    {
         d.Press(Buttons.Start);
         d.WaitFor(3000, "Exit Game");
         Select(d, "Exit Game");
@@ -156,7 +162,7 @@ public class TrialTests : IDisposable
             foreach (int at in new int[] { 5100, 8100, 11100 })
             {
                 Continue(d, "0;" + (at - 30) + ";0;False;DUMMY");
-                Assert.InRange(SprintUntil(d, "A: BUY NOW   B: BACK"), at, at + 50);
+                SprintUntil(d, "A: BUY NOW   B: BACK");
                 d.WaitFor(1000, "Resume", "Exit Game", "A: BUY NOW   B: BACK");
                 d.Press(Buttons.B);
                 d.Frames(30);
@@ -165,8 +171,11 @@ public class TrialTests : IDisposable
                 d.Press(Buttons.A);
                 Until(d, 2000, () => Hud() != null, "play again");
 
-                // On past the prompt's window: it does not open again.
+                // The HUD comes back where the prompt stopped the game: just past its distance.
                 int[] h = Hud();
+                Assert.InRange(h[1], at + 1, at + 60);
+
+                // On past the prompt's window: it does not open again.
                 while (h[1] < at + 60)
                 {
                     d.Press(Buttons.A);
@@ -174,10 +183,7 @@ public class TrialTests : IDisposable
                     Assert.True(h[0] > 0, "time out before " + (at + 60));
                     h = Hud() ?? h;
                 }
-                d.Press(Buttons.Start);
-                d.WaitFor(3000, "Exit Game");
-                Select(d, "Exit Game");
-                d.WaitFor(5000, "Start Game", "Quit");
+                ExitGame(d);
             }
         }
     }
