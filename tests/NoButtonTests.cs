@@ -31,7 +31,7 @@ public class NoButtonTests
             Tap(d, jolt, ms);
     }
 
-    static void PushDown(GameDriver d)
+    internal static void PushDown(GameDriver d)
     {
         d.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 1, 1), 4);
         d.Frames(4);

@@ -66,7 +66,7 @@ public class ScoresAwardsTests
             d.WaitFor(15000, "STAGE 1 - LEVEL 1");
             OneButtonTests.PastCountdown(d);
             OneButtonTests.Until(d, 40000, () => { Tap(d); int[] h = OneButtonTests.Hud(); return h != null && h[4] >= 120; }, "distance 120");
-            d.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 1, 1), 4);
+            NoButtonTests.PushDown(d);
             d.WaitFor(3000, "Exit Game");
             d.Press(Buttons.DPadDown);
             d.Press(Buttons.DPadDown);

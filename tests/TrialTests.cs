@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -23,26 +22,11 @@ public class TrialTests : IDisposable
         gamecanvas.resetKeybuff();
     }
 
-    static readonly Regex HUD = new Regex(@"<led_numbers> (\d\d) \| (\d\d) \| (\d) \| (\d{7})");
-
     /// <summary>The HUD as {tenths of a second left, distance}, or null when not drawn.</summary>
     static int[] Hud()
     {
-        Match m = HUD.Match(GameDriver.Screen);
-        if (!m.Success)
-            return null;
-        return new int[] { (int.Parse(m.Groups[1].Value) * 60 + int.Parse(m.Groups[2].Value)) * 10 + int.Parse(m.Groups[3].Value),
-                           int.Parse(m.Groups[4].Value) };
-    }
-
-    static void Until(GameDriver d, int ms, Func<bool> reached, string what)
-    {
-        Stopwatch w = Stopwatch.StartNew();
-        while (!reached())
-        {
-            Assert.True(w.ElapsedMilliseconds < ms, "Not reached in " + ms + " ms: " + what + "\nScreen: " + GameDriver.Screen);
-            d.Frames(1);
-        }
+        int[] h = OneButtonTests.Hud();
+        return h == null ? null : new int[] { (h[1] * 60 + h[2]) * 10 + h[3], h[4] };
     }
 
     /// <summary>
@@ -83,8 +67,8 @@ public class TrialTests : IDisposable
 
     static void PastCountdown(GameDriver d)
     {
-        Until(d, 10000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_GO, "GO");
-        Until(d, 3000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_DISABLED, "the end of GO");
+        OneButtonTests.Until(d, 10000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_GO, "GO");
+        OneButtonTests.Until(d, 3000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_DISABLED, "the end of GO");
     }
 
     static void Select(GameDriver d, string entry)
@@ -169,7 +153,7 @@ public class TrialTests : IDisposable
                 Assert.DoesNotContain("BUY NOW", GameDriver.Screen);
                 Assert.Contains("Resume", GameDriver.Screen);
                 d.Press(Buttons.A);
-                Until(d, 2000, () => Hud() != null, "play again");
+                OneButtonTests.Until(d, 2000, () => Hud() != null, "play again");
 
                 // The HUD comes back where the prompt stopped the game: just past its distance.
                 int[] h = Hud();
