@@ -189,4 +189,23 @@ public class OneButtonTests
             Assert.Equal(score, Storage.Instance.GetHighscores("ONE BUTTON")[0].Score);
         }
     }
+
+    [Fact]
+    public void APauseDuringTheCountdownRunsItAgainAfterResumeAndGoStartsTheClock()
+    {
+        using (GameDriver d = new GameDriver())
+        {
+            StartOneButton(d);
+            Until(d, 3000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_READY, "READY");
+            d.Frames(30);
+            d.Press(Buttons.Start);
+            d.WaitFor(1000, "Resume", "Exit Game");
+            d.Frames(540);
+            d.Press(Buttons.A);
+            Until(d, 8000, () => gamecanvas.StarteR_STATUS == gamecanvas.StarteR_GO, "GO after Resume");
+            int[] go = Hud();
+            Assert.InRange((go[1] * 60 + go[2]) * 10 + go[3], 445, 450);
+            SprintTo(d, 50, null);
+        }
+    }
 }

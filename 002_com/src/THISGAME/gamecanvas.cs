@@ -1037,7 +1037,7 @@ namespace THISGAME
         /// Called with true to show the pause menu and with false to resume. Pausing while already
         /// in the menu, or while the place-your-pad message shows, does nothing. Resuming in tap
         /// mode first shows the 10 s place-your-pad countdown, and paint restarts the stopwatch and
-        /// theme when it ends.
+        /// theme when it ends; in one button mode a countdown still running starts again.
         /// </summary>
         public void pause(bool pause)
         {
@@ -1069,10 +1069,14 @@ namespace THISGAME
                     placeYourPadNowMessageSTART = system.currentTimeMillis();
                 }
                 else
-                {
-                    gs.resumeTheme();
-                    stopwatch_player.Start();
-                }
+                    // A pause during the countdown runs it again from READY, and GO starts the clock.
+                    if (StarteR)
+                        startcountRSG = 0;
+                    else
+                    {
+                        gs.resumeTheme();
+                        stopwatch_player.Start();
+                    }
             }
 
             // Hides any text-stripe announcements in both directions.
