@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// ONE BUTTON mode through the real game: a level from the countdown to the finish, the false
-/// start, the time out and the pause menu.
+/// start, the time out, the pause menu and the fly part of stage 4.
 /// </summary>
 public class OneButtonTests
 {
@@ -206,6 +206,26 @@ public class OneButtonTests
             int[] go = Hud();
             Assert.InRange((go[1] * 60 + go[2]) * 10 + go[3], 445, 450);
             SprintTo(d, 50, null);
+        }
+    }
+
+    [Fact]
+    public void SteadyTapsInStageFoursFlyPartHitTheCeilingAndRewind()
+    {
+        using (GameDriver d = new GameDriver())
+        {
+            d.ToMainMenu();
+            TrialTests.Continue(d, "3;2000;120;False;DUMMY");
+            // Every tap while flying (x 3700 to 4800, distance 2370 to 2480) climbs.
+            int top = 0;
+            Stopwatch w = Stopwatch.StartNew();
+            while (GameConstants.BLOOMSETTING != 12)
+            {
+                Assert.True(w.ElapsedMilliseconds < 30000, "No rewind, at " + top + "\nScreen: " + GameDriver.Screen);
+                d.Press(Buttons.A);
+                top = Math.Max(top, Hud() != null ? Hud()[4] : 0);
+            }
+            Assert.InRange(top, 2370, 2480);
         }
     }
 }

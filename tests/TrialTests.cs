@@ -54,7 +54,7 @@ public class TrialTests : IDisposable
     }
 
     /// <summary>Continues a ONE BUTTON run from a continue record "level;distance;seconds;mode".</summary>
-    static void Continue(GameDriver d, string record)
+    internal static void Continue(GameDriver d, string record)
     {
         awards.setData(record);
         d.WaitFor(2000, "Continue");
