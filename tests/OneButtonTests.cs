@@ -218,13 +218,13 @@ public class OneButtonTests
             TrialTests.Continue(d, "3;2000;120;False;DUMMY");
             // Every tap while flying (x 3700 to 4800, distance 2370 to 2480) climbs.
             int top = 0;
-            Stopwatch w = Stopwatch.StartNew();
-            while (GameConstants.BLOOMSETTING != 12)
+            Until(d, 30000, () =>
             {
-                Assert.True(w.ElapsedMilliseconds < 30000, "No rewind, at " + top + "\nScreen: " + GameDriver.Screen);
                 d.Press(Buttons.A);
-                top = Math.Max(top, Hud() != null ? Hud()[4] : 0);
-            }
+                int[] h = Hud();
+                top = Math.Max(top, h != null ? h[4] : 0);
+                return GameConstants.BLOOMSETTING == 12;
+            }, "a rewind in the fly part");
             Assert.InRange(top, 2370, 2480);
         }
     }
