@@ -90,6 +90,69 @@ public class PortTests
     }
 
     [Fact]
+    public void Sprite_steps_exactly_its_speed_when_nothing_blocks_it()
+    {
+        GraphicsDevice device = new GraphicsDevice();
+        Sprite s = new Sprite(image(device, 10, 10, (x, y) => Color.White), 10, 10);
+        s.setCollisionLayer(new XTiledLayer(8, 6, image(device, 10, 10, (x, y) => Color.White), 10, 10));
+        s.enableEnvCollisions(true);
+        s.setXspeed(6);
+        s.update();
+        Assert.Equal(6f, s.getX());
+        s.setXspeed(0.5f);
+        s.update();
+        Assert.Equal(6.5f, s.getX());
+    }
+
+    [Fact]
+    public void Pixel_tests_read_each_frame_pixel_where_it_lies_whatever_the_collision_box_and_reference_pixel()
+    {
+        GraphicsDevice device = new GraphicsDevice();
+        // Only the lower half of this 10x20 frame is opaque, and its collision box is that half.
+        Sprite lower = new Sprite(image(device, 10, 20, (x, y) => y < 10 ? Color.TransparentBlack : Color.White), 10, 20);
+        lower.defineCollisionRectangle(0, 10, 10, 10);
+        lower.setPosition(5, -10);
+
+        // Over two solid cells, each hit counts 50 pixels, and the averages are over both.
+        XTiledLayer level = new XTiledLayer(4, 2, image(device, 10, 10, (x, y) => Color.White), 10, 10);
+        level.setCell(0, 0, 1);
+        level.setCell(1, 0, 1);
+        collisionInfo c = lower.collidesWith(level, true, false, Color.White);
+        Assert.True(c.collides);
+        Assert.Equal(50, c.quantity);
+        Assert.Equal(new Vector2(9.5f, 4.5f), c.position);
+
+        // The boxes overlap by 2x10 pixels; the reference pixel moves no box.
+        Sprite square = new Sprite(image(device, 10, 10, (x, y) => Color.White), 10, 10);
+        square.defineReferencePixel(5, 5);
+        lower.setPosition(8, -10);
+        Assert.True(square.collidesWith(lower, false));
+        Assert.True(lower.collidesWith(square, false));
+        Assert.True(square.collidesWith(lower, true));
+        Assert.True(lower.collidesWith(square, true));
+    }
+
+    [Fact]
+    public void Sprite_frames_follow_a_new_sheet_a_copy_and_an_image_list()
+    {
+        GraphicsDevice device = new GraphicsDevice();
+        // Frame n of a sheet has alpha n.
+        Sprite s = new Sprite(image(device, 40, 10, (x, y) => new Color(0, 0, 0, x / 10)), 10, 10);
+        s.setFrameSequence(new[] { 3, 2 });
+        s.setImage(image(device, 20, 10, (x, y) => new Color(0, 0, 0, x / 10)), 10, 10);
+        Assert.Equal(new[] { 0, 1 }, s.getFrameSequence());
+
+        s.setFrame(1);
+        Sprite copy = new Sprite(s);
+        Assert.Equal(1, copy.getPixelData()[0].A);
+        copy.paint(new Graphics(new SpriteBatch(device)));
+
+        Sprite list = new Sprite(new[] { image(device, 10, 10, (x, y) => Color.White), image(device, 10, 10, (x, y) => Color.TransparentBlack) });
+        list.setFrame(1);
+        Assert.Equal(0, list.getPixelData()[5].A);
+    }
+
+    [Fact]
     public void LayerManager_applies_changes_in_call_order_only_between_paints_and_paints_visible_layers_upwards()
     {
         List<string> log = new List<string>();

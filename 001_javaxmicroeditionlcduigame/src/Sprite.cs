@@ -134,6 +134,8 @@ namespace javax.microedition.lcdui.game
             this.sRes = sprite.sRes;
             this.oldSize = sprite.oldSize;
             this.frames = sprite.frames;
+            this.pics = sprite.pics;
+            this.pics_pixels = sprite.pics_pixels;
 
             collisionColor = Color.TransparentBlack;
             isGivenCollisionColor = false;
@@ -182,6 +184,12 @@ namespace javax.microedition.lcdui.game
             pics = images;
             frames = this.pics.Length;
             oldSize = frames;
+            pics_pixels = new Color[frames][];
+            for (int j = 0; j < frames; j++)
+            {
+                pics_pixels[j] = new Color[images[j].getWidth() * images[j].getHeight()];
+                images[j].GetData<Color>(pics_pixels[j]);
+            }
             setRawFrameSequence();
 
 
@@ -401,7 +409,7 @@ namespace javax.microedition.lcdui.game
                     {
                         foreach (long[] trail in currentTrails)
                         {
-                            byte alpha = (byte)((float)AlphaFactor * 0.3f * (1 - (java.lang.system.currentTimeMillis() - trail[3]) / TRAIL_MS));
+                            byte alpha = (byte)((float)AlphaFactor * 0.3f * (1 - System.Math.Min(1f, (float)(java.lang.system.currentTimeMillis() - trail[3]) / TRAIL_MS)));
                             g.drawImage(pics[(int)trail[0]], (int)trail[1], (int)trail[2],
                                   20, transform, (int)rotation, ReferencePixel, ZoomFactor, alpha);
                             if (trail[3] + TRAIL_MS < java.lang.system.currentTimeMillis())
@@ -487,7 +495,7 @@ namespace javax.microedition.lcdui.game
                     long[] n = new long[] { currentImageIndex, (int)getX(), (int)getY(), java.lang.system.currentTimeMillis() };
                     trails.addElement(n);
                 }
-                g.drawImage(pics[currentImageIndex], spriteX, spriteY, 20,
+                g.drawImage(pics[currentImageIndex], (int)getX(), (int)getY(), 20,
                       transform, rotation, ReferencePixel, ZoomFactor, AlphaFactor, theFX);
 
                 
@@ -496,10 +504,8 @@ namespace javax.microedition.lcdui.game
 
         private bool check4boundingBoxCollision(Sprite s)
         {
-            // This sprite's box is shifted by its reference pixel, but the other sprite's box is
-            // not.
             return Utils.intersecate((int)s.getX() + s.collisionX, (int)s.getY() + s.collisionY, s.collisionWidth, s.collisionHeight,
-                                     (int)this.getX() + this.collisionX - this.refX, (int)this.getY() + this.collisionY - this.refY, this.collisionWidth, this.collisionHeight);
+                                     (int)this.getX() + this.collisionX, (int)this.getY() + this.collisionY, this.collisionWidth, this.collisionHeight);
         }
 
         /// <summary>
@@ -545,9 +551,10 @@ namespace javax.microedition.lcdui.game
 
             if (collidesWith(s, false))
             {
-                C = IntersectPixels(new Microsoft.Xna.Framework.Rectangle((int)getX() + collisionX, (int)getY() + collisionY, collisionWidth, collisionHeight),
+                C = IntersectPixels(Rectangle.Intersect(new Microsoft.Xna.Framework.Rectangle((int)getX() + collisionX, (int)getY() + collisionY, collisionWidth, collisionHeight),
+                    new Microsoft.Xna.Framework.Rectangle((int)(s.getX()) + s.collisionX, (int)s.getY() + s.collisionY, s.collisionWidth, s.collisionHeight)),
                     pics_pixels[getFrameSequence()[currentFrameIndex]],
-                    new Microsoft.Xna.Framework.Rectangle((int)(s.getX()) + s.collisionX, (int)s.getY() + s.collisionY, s.collisionWidth, s.collisionHeight),
+                    new Microsoft.Xna.Framework.Rectangle((int)s.getX(), (int)s.getY(), s.rawWidth, s.rawHeight),
                     s.getPixelData(), false, Color.TransparentBlack, false);
 
                 if (C.collides)
@@ -710,15 +717,16 @@ namespace javax.microedition.lcdui.game
 
         /// <summary>
         /// Counts the pixels where both images are opaque (alpha not 0) inside the overlap of the
-        /// two rectangles. Indices are computed per rectangle and bounds-checked, so a pixel that
-        /// falls outside either data array is skipped instead of throwing.
+        /// two rectangles and this sprite's frame. dataA is that frame, indexed from the sprite's
+        /// position; dataB fills rectangleB. Indices are bounds-checked, so a pixel that falls
+        /// outside either data array is skipped instead of throwing.
         /// </summary>
         private collisionInfo IntersectPixels(Rectangle rectangleA, Microsoft.Xna.Framework.Graphics.Color[] dataA,
                                               Rectangle rectangleB, Microsoft.Xna.Framework.Graphics.Color[] dataB, bool givenColor, Microsoft.Xna.Framework.Graphics.Color color, bool fast)
         {
 
 
-            Rectangle intersection = Rectangle.Intersect(rectangleA, rectangleB);
+            Rectangle intersection = Rectangle.Intersect(Rectangle.Intersect(rectangleA, new Rectangle((int)getX(), (int)getY(), rawWidth, rawHeight)), rectangleB);
             if (intersection.IsEmpty)
             {
                 return new collisionInfo();
@@ -737,7 +745,7 @@ namespace javax.microedition.lcdui.game
             {
                 for (int x = left; x < right; ++x)
                 {
-                    int indexA = x - rectangleA.Left + (y - rectangleA.Top) * rectangleA.Width;
+                    int indexA = x - (int)getX() + (y - (int)getY()) * rawWidth;
                     int indexB = x - rectangleB.Left + (y - rectangleB.Top) * rectangleB.Width;
 
                     if (indexA >= 0 && indexA < dataA.Length &&
@@ -793,15 +801,9 @@ namespace javax.microedition.lcdui.game
                     N = new Microsoft.Xna.Framework.Vector2(System.Math.Sign(G.X) * System.Math.Abs(F.Y), System.Math.Sign(G.Y) * System.Math.Abs(F.X));
                     N.Normalize();
                 }
-                C.clear();
-                C.collides = true;
-                C.position = averageIntersectionPoint;
-                C.normal = N;
-                C.quantity = count;
-                return C;
+                return new collisionInfo() { collides = true, position = averageIntersectionPoint, normal = N, quantity = count };
             }
-            C.clear();
-            return C;
+            return new collisionInfo();
         }
 
 
@@ -863,6 +865,7 @@ namespace javax.microedition.lcdui.game
                 defineCollisionRectangle(0, 0, frameWidth, frameHeight);
 
             }
+            int previousSize = this.oldSize;
             if (image != null)
             {
                 this.oldSize = (image.getWidth() / this.rawWidth) * (image.getHeight() / this.rawHeight);
@@ -895,7 +898,7 @@ namespace javax.microedition.lcdui.game
 
             // A custom frame sequence survives only while the new sheet has at least as many
             // frames as before. Otherwise the sequence and the current frame are reset.
-            if (this.oldSize <= getRawFrameCount())
+            if (previousSize <= getRawFrameCount())
             {
                 if (customFrameSequence == null)
                 {
@@ -1146,7 +1149,7 @@ namespace javax.microedition.lcdui.game
             }
             // Moves forward one unit step at a time until it is blocked or has covered the full
             // speed on both axes. Mx and My record how far it actually went.
-            while (!blocked && (System.Math.Abs(Mx) <= System.Math.Abs(getXspeed()) && System.Math.Abs(My) <= System.Math.Abs(getYspeed())))
+            while (!blocked && (System.Math.Abs(Mx) < System.Math.Abs(getXspeed()) || System.Math.Abs(My) < System.Math.Abs(getYspeed())))
             {
                 Move(dx, dy);
                 Mx += dx; My += dy;
