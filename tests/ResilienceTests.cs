@@ -36,9 +36,26 @@ public class ResilienceTests
             typeof(SignedInGamer).GetField(e, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
+    /// <summary>A component whose first update throws.</summary>
+    class Faulty : GameComponent
+    {
+        bool thrown;
+
+        public Faulty(Game game) : base(game) { }
+
+        public override void Update(GameTime gameTime)
+        {
+            if (!thrown)
+            {
+                thrown = true;
+                throw new InvalidOperationException("faulty component");
+            }
+        }
+    }
+
     /// <summary>
-    /// Player one signs out and in at the start prompt, before any pad has joined: the sign-in
-    /// reads the first player of none, and that frame throws.
+    /// Player one signs out and in at the start prompt, before any pad has joined, which is no
+    /// failure; then a frame throws.
     /// </summary>
     static GameDriver CrashAtStart()
     {
@@ -47,7 +64,10 @@ public class ResilienceTests
         d.WaitFor(10000, "TO START");
         SignedInGamer.QueueSignOut(PlayerIndex.One);
         SignedInGamer.QueueSignIn(PlayerIndex.One);
-        d.WaitFor(3000, "CODE: 0x005F", "ERROR: Index was out of range", "DETAILS: ", "at THISGAME.theNoButtonGame.SignedInGamerSignedIn",
+        d.Frames(10);
+        Assert.DoesNotContain("CODE: 0x005F", GameDriver.Screen);
+        d.Game.Components.Add(new Faulty(d.Game));
+        d.WaitFor(3000, "CODE: 0x005F", "ERROR: faulty component", "DETAILS: ", "at ResilienceTests.Faulty.Update",
             "Try to press START to continue the game or press BACK to leave it now.");
         return d;
     }

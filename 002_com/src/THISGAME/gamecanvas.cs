@@ -868,7 +868,8 @@ namespace THISGAME
                 }
 
                 // When the time runs out, further input is ignored for 9 s while the TIME OUT
-                // banner shows, then the score is posted and the game returns to the menu.
+                // banner shows, then the score is posted and the game returns to the menu. A
+                // continued run is posted here, since exitGame posts only the others.
                 if (runners[i].isLOOSER)
                 {
                     if ((system.currentTimeMillis() - waitStart) < 9000)
@@ -876,7 +877,8 @@ namespace THISGAME
                         return;
                     }
 
-                    postScore();
+                    if (gameIsContinued)
+                        postScore();
                     exitGame();
                     return;
                 }
@@ -2774,7 +2776,8 @@ namespace THISGAME
             byte[] read = new byte[1];
             while (true)
             {
-                i.Read(read, 0, 1);
+                if (i.Read(read, 0, 1) < 1)
+                    throw new EndOfStreamException("No " + levelName + " in the map data");
                 if (read[0] == (byte)levelName.Substring(rowsCounter, 1).ToCharArray()[0])
                 {
                     rowsCounter++;

@@ -63,6 +63,7 @@ namespace THISGAME
       private SpriteFont exfont;
 
       private Boolean LoadingScreenRunning = false;
+      private Thread loadingWorker;
 
 
       private List<Text> displayText = null;
@@ -110,7 +111,7 @@ namespace THISGAME
         {
              // A new sign-in by the first player reselects storage only if a load has already
              // happened. Before that, the initial load takes care of it.
-             if (input.Players.P[0].playerStatus.playerIndex == e.Gamer.PlayerIndex && this.st.HasLoaded)
+             if (input.Players.P.Count > 0 && input.Players.P[0].playerStatus.playerIndex == e.Gamer.PlayerIndex && this.st.HasLoaded)
                {
                 this.st.ReselectStorage();
                 awards.reset();
@@ -124,7 +125,7 @@ namespace THISGAME
                 {
                     // Only a sign-out of the first player triggers a reset. The game canvas is
                     // rebuilt and storage is started over.
-                    if (input.Players.P[0].playerStatus.playerIndex == e.Gamer.PlayerIndex)
+                    if (input.Players.P.Count > 0 && input.Players.P[0].playerStatus.playerIndex == e.Gamer.PlayerIndex)
                     {
                         awards.reset();
 
@@ -155,8 +156,12 @@ namespace THISGAME
                         st.Initialize();
                     }
                 }
-                catch (Exception)
-                {}
+                catch (Exception ex)
+                {
+                    // A reset that fails part way shows the crash screen, as Update failures do.
+                    hasCrashed = true;
+                    crash = ex;
+                }
            
         }
 
@@ -187,9 +192,9 @@ namespace THISGAME
             if (friends == null)
             friends = Gamer.SignedInGamers[input.Players.P[0].playerStatus.playerIndex].GetFriends();
 
-            // A joined gamer counts only if they appear in the signed-in player's friend list.
-            // Tags are stored once each, so rejoins do not inflate the count.
-            if (friends.Contains((FriendGamer)(object)e.Gamer) && !friendGamerTag.Contains(e.Gamer.Gamertag))
+            // A joined gamer counts only if their gamertag is in the signed-in player's friend
+            // list. Tags are stored once each, so rejoins do not inflate the count.
+            if (friends.Any(f => f.Gamertag == e.Gamer.Gamertag) && !friendGamerTag.Contains(e.Gamer.Gamertag))
             {
                friendGamerTag.Add(e.Gamer.Gamertag);
             }
@@ -239,6 +244,14 @@ namespace THISGAME
                 // Highscores are shared once right after attaching and again after the awards are
                 // set up.
                 nw.ShareSomeHighscores();
+
+                // A load after a sign-out finds the network and the award of the first load.
+                nw.SessionDisconnected -= nw_SessionDisconnected;
+                nw.SessionEstablished -= nw_SessionEstablished;
+                nw.TryingConnection -= nw_TryingConnection;
+                nw.GamerJoined -= nw_GamerJoined;
+                nw.GamerLeft -= nw_GamerLeft;
+                Components.Remove(award);
 
                 nw.SessionDisconnected += nw_SessionDisconnected;
                 nw.SessionEstablished += nw_SessionEstablished;
@@ -358,9 +371,11 @@ namespace THISGAME
         /// </summary>
         protected override void UnloadContent()
         {
-            // Stopping the loading screen first lets the worker leave its loop before the sprite
-            // batch it draws with is disposed.
+            // Stopping the loading screen first, and waiting for the worker, lets it leave its loop
+            // before the sprite batch it draws with is disposed.
             LoadingScreenRunning = false;
+            if (loadingWorker != null)
+                loadingWorker.Join();
 
             this.Components.Clear();
 
@@ -520,8 +535,8 @@ namespace THISGAME
 
             this.SuppressDraw();
 
-            Thread t = new Thread(new ThreadStart(Worker));
-            t.Start();
+            loadingWorker = new Thread(new ThreadStart(Worker));
+            loadingWorker.Start();
         }
 
         public void disableLoadingScreen()

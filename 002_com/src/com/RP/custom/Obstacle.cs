@@ -80,6 +80,7 @@ namespace com.RP.custom
 					break;
 				case T_STAR:
 					YFloat = 0;
+					Ypop = 25;
 					setFrameSequence(new int[]{T, T+2, T+1, T+2, T});
 					if(easyMode){
 						// In easy mode a star's hit box spans five heights above and below the

@@ -126,8 +126,8 @@ namespace com.RP.custom
 							             (int)getY() + (getHeight()/2) + (canaliY) * collision_layer.getCellHeight());
 			if(entityType  > 0){
 				
-				dX = (int)((getX() + (canaliX) * collision_layer.getCellWidth() - collision_layer.getX() ) / collision_layer.getCellWidth());
-				dY = (int)((getY() + (canaliY) * collision_layer.getCellHeight()- collision_layer.getY() ) / collision_layer.getCellHeight());
+				dX = (int)((getX() + (getWidth()/2) + (canaliX) * collision_layer.getCellWidth() - collision_layer.getX() ) / collision_layer.getCellWidth());
+				dY = (int)((getY() + (getHeight()/2) + (canaliY) * collision_layer.getCellHeight()- collision_layer.getY() ) / collision_layer.getCellHeight());
 
 				int mdist = Sasquatch.helpers.Utils.pointsDistance( (int)getX() + getWidth()/2 , (int)getY() + getHeight()/2, 
 									(dX * collision_layer.getCellWidth() + collision_layer.getCellWidth()/2 + (int)collision_layer.getX()) ,

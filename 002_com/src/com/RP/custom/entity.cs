@@ -70,8 +70,8 @@ namespace com.RP.custom {
 		}
 		
 		/// <summary>
-		/// Resets the per-life state. The shared random generator is reseeded from the clock on
-		/// every init, so entities made in the same millisecond get the same sequence.
+		/// Resets the per-life state. The shared random generator is seeded from the clock once,
+		/// when the first entity creates it.
 		/// </summary>
 		private void init() {
 			setGarbage(false);
@@ -86,8 +86,8 @@ namespace com.RP.custom {
 			vel = 0;
 			if(randNum==null) {
 				randNum = new java.util.Random();
+				randNum.setSeed(java.lang.system.currentTimeMillis());
 			}
-			randNum.setSeed(java.lang.system.currentTimeMillis());
 			faction = 0;
 			rtSlot = -1;
 			spawnX = -1;

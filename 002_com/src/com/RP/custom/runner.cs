@@ -119,9 +119,9 @@ namespace com.RP.custom
             if (entity.randNum == null)
             {
                 entity.randNum = new java.util.Random();
+                // The shared static generator is seeded with the current time once.
+                entity.randNum.setSeed((double)java.lang.system.currentTimeMillis());
             }
-            // Every construction reseeds the shared static generator with the current time.
-            entity.randNum.setSeed((double)java.lang.system.currentTimeMillis());
             isLOOSER = false;
             int[] intro_data = { 0, 0, 1, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 5, 6, 6, 6, 6, 7, 7, 7, 8, 8, 8, 9, 9, 9, TRIPPING_ID, TRIPPING_ID, TRIPPING_ID, HAPPY_ID, HAPPY_ID, HAPPY_ID, SAD_ID, SAD_ID, SAD_ID, STOP_ID, STOP_ID, STOP_ID, FAULT_ID, FAULT_ID, FAULT_ID, 15, 15, 15, 16, 16, 16, 17, 17, 17, 18, 18, 18, 19, 19, 19, 20, 20, 20, 21, 21, 21, 22, 22, 22, 23, 23, 23, 24, 24, 24, 25, 25, 25, 26, 26, 26, 27, 27, 27, 28, 28, 28, 29, 29, 29, 30, 30, 30, 31, 31, 31, 32, 32, 32, 33, 33, 33, 34, 34, 34, 35, 35, 35, 36, 36, 36, 37, 37, 37, 38, 38, 38, 39, 39, 39, 40, 40, 40, 41, 41, 41, 42, 42, 42, 43, 43, 43, 44, 44, 44, 44, 44 };
             intro = new Sprite(Image.createImage("runner/intro_anim"), 150, 123);
@@ -203,7 +203,7 @@ namespace com.RP.custom
         public void setAnim(int aID, bool force)
         {
             // A non-forced request only lands when the current animation has finished (status -1);
-            // otherwise it is dropped and only oldstatus records the status that was running.
+            // otherwise it is dropped and only oldstatus records the status that was asked for.
             if (status == -1 || force)
             {
                 status = aID;
@@ -213,9 +213,9 @@ namespace com.RP.custom
             }
             else
             {
-                // oldstatus keeps the status that was running when a request was refused; update()
+                // oldstatus keeps the status that was asked for when a request was refused; update()
                 // watches it for FALL_ID to switch to DOWN.
-                oldstatus = status;
+                oldstatus = aID;
             }
         }
         public void Still()
@@ -439,10 +439,10 @@ namespace com.RP.custom
                 }
             }
 
-            // Any status outside the start, run, jump and fall states bleeds one point of inertia
-            // per update, floored at 0.
+            // Any status outside the start, run, jump, fall and stop states bleeds one point of
+            // inertia per update, floored at 0.
             if (status != runner.READY_ID && status != runner.SET_ID && status != runner.GO_ID &&
-                status != runner.RUN_ID && status != runner.JUMP_OBSTACLE_ID && status != runner.FALL_ID)
+                status != runner.RUN_ID && status != runner.JUMP_OBSTACLE_ID && status != runner.FALL_ID && status != runner.STOP_ID)
             {
                 inertia--;
                 accell = -1;

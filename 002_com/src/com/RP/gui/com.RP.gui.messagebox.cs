@@ -501,12 +501,15 @@ namespace com.RP.gui
 					{
 						// A space always resets the colour to the default, so a colour code lasts
 						// only up to the next space. The text drawn so far is flushed first so it
-						// keeps its colour.
+						// keeps its colour; the reset follows the flush below.
 						if (current_col != textcolor) print = true;
-						current_col = textcolor;
 					} // reset color at blank space
 					else if (c == '^')
 					{
+							// The pending text is drawn in its own colour before a code changes it.
+							boxFont.drawstring(g, portion.ToString(), boxLeft + borderH + line_len + center, boxTop + borderV + (height * i));
+							line_len += boxFont.stringWidth(portion.ToString());
+							portion.Remove(0, portion.Length);
 							c = ca[j + 1];
 							if (c == 'a') current_col = 0xD07700;
 							else if (c == 'b') current_col = 0x008888;
@@ -557,6 +560,7 @@ namespace com.RP.gui
 						portion.Remove(0, portion.Length);
 						print = false;
 	                }
+					if (c == ' ') current_col = textcolor;
 				}
 			}
 

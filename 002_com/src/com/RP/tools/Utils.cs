@@ -73,7 +73,7 @@ namespace com.RP.tools
 	    public static String loaddata(){
 	    	byte[] record = null;
 	    	int id = savedgame.getNextRecordID();
-	    	if(id > 0) {
+	    	if(id > 1) {
     			record = savedgame.getRecord(id - 1);
     		}
     		
@@ -89,8 +89,8 @@ namespace com.RP.tools
 
 	    /// <summary>
 	    /// Scans the stream byte by byte for the level name, then reads a width byte, a height byte
-	    /// and width*height cell bytes in row order. Any exception, including running past the end
-	    /// of the stream, yields an empty 0x0 array.
+	    /// and width*height cell bytes in row order. Any exception, including reaching the end of
+	    /// the stream before the level name, yields an empty 0x0 array.
 	    /// </summary>
 	    private static byte[,] loadLevelLayer(System.IO.FileStream i, String levelName, int mode) {
 	        int width, height , f, run;
@@ -105,7 +105,7 @@ namespace com.RP.tools
 	            run = 0;
 	            data = new byte[1];
 	            while (true) {
-	                i.Read(data, 0, 1);
+	                if(i.Read(data, 0, 1) < 1) throw new System.IO.EndOfStreamException();
 	                // A mismatch resets the match to the start without rechecking the current byte
 	                // against the first character, so a tag whose first letter repeats inside it
 	                // can be missed.
@@ -238,6 +238,7 @@ namespace com.RP.tools
 	            int TILE_CURRENT_RIGHT = (medioBASE + i) / cw;
 	            
 	            int tilecollisions_left = lay.getCell(TILE_CURRENT_LEFT, ROW_CURRENT);
+	            int tilecollisions_right = lay.getCell(TILE_CURRENT_RIGHT, ROW_CURRENT);
 	            if((tilecollisions_left & SLOPELEFT) > 0 && 
 	            	(tilecollisions_left & RIGHT)  > 0){
             		int Y_DELTA = ((ROW_CURRENT + 1) * ch) - cYEnd - ( medioBASE - i - ( TILE_CURRENT_LEFT * cw ) );
@@ -247,8 +248,8 @@ namespace com.RP.tools
 	            	break;
 				}
 				
-	            if((tilecollisions_left & SLOPELEFT) > 0 && 
-	                (tilecollisions_left & LEFT)  > 0 ){
+	            if((tilecollisions_right & SLOPELEFT) > 0 && 
+	                (tilecollisions_right & LEFT)  > 0 ){
             		int Y_DELTA = ((ROW_CURRENT + 1) * ch) - cYEnd - ( medioBASE + i  - ( TILE_CURRENT_RIGHT * cw ) );
 					if(Y_DELTA  < 0)
 						sprite.move(0, Y_DELTA);
@@ -343,7 +344,7 @@ namespace com.RP.tools
 						}
 						
 						if (x_delta != 0){
-							sprite.move(-x_delta, 0);
+							sprite.move(x_delta, 0);
 							break;
 						}
 					}
@@ -364,7 +365,7 @@ namespace com.RP.tools
 	        cw = lay.getCellWidth();
 	        ch = lay.getCellHeight();
 
-	        cXStart = (int) sprite.getX() + sprite.getWidth();	            
+	        cXStart = (int) sprite.getX();	            
 	        cXEnd = cXStart + sprite.getWidth();
 	        cYStart = (int) sprite.getY() + offset;
 	        cYEnd = (int) sprite.getY() + sprite.getHeight() + offset;
@@ -415,8 +416,8 @@ namespace com.RP.tools
 
 		/// <summary>
 		/// Steps the ball back against its velocity until it no longer overlaps the layer and
-		/// returns the total back-off. Step size is speed/dist*100 per axis. With both speeds zero
-		/// dist is 0 and the steps are not finite.
+		/// returns the total back-off. Step size is speed/dist*100 per axis. A ball at rest has no
+		/// direction to back off in, so it is not moved.
 		/// </summary>
 		public static Microsoft.Xna.Framework.Vector2 EntityPhisycs(javax.microedition.lcdui.game.XTiledLayer lay, ballclass sprite, int[] entity, bool pentest)
 		{
@@ -430,6 +431,8 @@ namespace com.RP.tools
 			else{
 				dist = (float)System.Math.Max( System.Math.Abs(sprite.getXspeed()), System.Math.Abs(sprite.getYspeed()) );
 			}
+			if(dist == 0)
+				return Microsoft.Xna.Framework.Vector2.Zero;
 
 			int movePerStepX = (int)(((float)sprite.getXspeed() / dist) * 100);
 			int movePerStepY = (int)(((float)sprite.getYspeed() / dist) * 100);
@@ -463,17 +466,19 @@ namespace com.RP.tools
 		}
 
 		/// <summary>
-		/// Moves the sprite against (vX,vY) by deltaoff, using values scaled by 100. A direction of
-		/// length under 100 makes directionVectorLength 0 and divides by zero.
+		/// Moves the sprite against (vX,vY) by deltaoff, using values scaled by 100. A zero
+		/// direction gives no push.
 		/// </summary>
 		public static void pushout(ballclass sprite, int deltaoff, int vX, int vY){
 			
 			if(deltaoff == 0)
 				return;
 
-			int directionVectorLength = Sasquatch.helpers.Utils.sqrt( (vX * vX) + (vY * vY) )/100;
+			int directionVectorLength = Sasquatch.helpers.Utils.sqrt( (vX * vX) + (vY * vY) );
+			if(directionVectorLength == 0)
+				return;
 
-			int distance2 = (deltaoff * 100 )/ directionVectorLength;
+			int distance2 = (deltaoff * 10000 )/ directionVectorLength;
 			
 			int deltaVx = -(vX * distance2)/10000;
 			int deltaVy = -(vY * distance2)/10000;
