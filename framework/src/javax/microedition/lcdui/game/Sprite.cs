@@ -41,7 +41,7 @@ namespace javax.microedition.lcdui.game
         public int collisionY;
         public int collisionWidth, collisionHeight;
         private string sRes;
-        private int oldSize;
+        private int rawFrameCount;
         private int frames;
 
         protected Image pic;   // midlet: javax.microedition.lcdui.Image
@@ -132,7 +132,7 @@ namespace javax.microedition.lcdui.game
             this.collisionWidth = sprite.collisionWidth;
             this.collisionHeight = sprite.collisionHeight;
             this.sRes = sprite.sRes;
-            this.oldSize = sprite.oldSize;
+            this.rawFrameCount = sprite.rawFrameCount;
             this.frames = sprite.frames;
             this.pics = sprite.pics;
             this.pics_pixels = sprite.pics_pixels;
@@ -183,7 +183,7 @@ namespace javax.microedition.lcdui.game
             setImage(images[0], images[0].getWidth(), images[0].getHeight());
             pics = images;
             frames = this.pics.Length;
-            oldSize = frames;
+            rawFrameCount = frames;
             pics_pixels = new Color[frames][];
             for (int j = 0; j < frames; j++)
             {
@@ -376,7 +376,7 @@ namespace javax.microedition.lcdui.game
             {
                 if ((this.isVisible() && ((this.sRes != null && this.sRes != "") || this.pic != null)))
                 {
-                    int clipX = g.getClipX(), clipY = g.getClipY(), clipH = g.getClipWidth(), clipW = g.getClipHeight();
+                    int clipX = g.getClipX(), clipY = g.getClipY(), clipW = g.getClipWidth(), clipH = g.getClipHeight();
 
 
                     // Finds the frame's cell in the sheet. For example, frame 5 with 4 frames per
@@ -394,7 +394,7 @@ namespace javax.microedition.lcdui.game
                     g.drawImage(pic, (int)getX() + offsetX, (int)getY() + offsety, 20,
                           transform, rotation, ReferencePixel, ZoomFactor, AlphaFactor);
                         // Restores the caller's clip after drawing.
-                        g.setClip(clipX, clipY, clipH, clipW);
+                        g.setClip(clipX, clipY, clipW, clipH);
                 }
             }
             else
@@ -411,7 +411,7 @@ namespace javax.microedition.lcdui.game
                         {
                             byte alpha = (byte)((float)AlphaFactor * 0.3f * (1 - System.Math.Min(1f, (float)(java.lang.system.currentTimeMillis() - trail[3]) / TRAIL_MS)));
                             g.drawImage(pics[(int)trail[0]], (int)trail[1], (int)trail[2],
-                                  20, transform, (int)rotation, ReferencePixel, ZoomFactor, alpha);
+                                  20, transform, rotation, ReferencePixel, ZoomFactor, alpha);
                             if (trail[3] + TRAIL_MS < java.lang.system.currentTimeMillis())
                             {
                                 trails.removeElement(trail);
@@ -451,7 +451,7 @@ namespace javax.microedition.lcdui.game
                                 Vector2 p0 = Vector2.CatmullRom(ps[0], ps[(int)Math.Ceiling((double)i / 2)], ps[i], ps[i], f);
                                 byte alpha = (byte)((float)AlphaFactor * 0.4f * f);
                                 g.drawImage(pics[currentImageIndex], (int)p0.X, (int)p0.Y,
-                                        20, transform, (int)rotation, ReferencePixel, ZoomFactor, alpha);
+                                        20, transform, rotation, ReferencePixel, ZoomFactor, alpha);
 
                             }
                         }
@@ -486,7 +486,7 @@ namespace javax.microedition.lcdui.game
                                 Vector2 p0 = Vector2.CatmullRom(ps[0], ps[(int)Math.Ceiling((double)i / 2)], ps[i], ps[i], f);
                                 byte alpha = (byte)((float)AlphaFactor * 0.1f * f);
                                 g.drawImage(pics[currentImageIndex], (int)p0.X, (int)p0.Y,
-                                        20, transform, (int)rotation, ReferencePixel, ZoomFactor, alpha);
+                                        20, transform, rotation, ReferencePixel, ZoomFactor, alpha);
 
                             }
                         }
@@ -865,32 +865,32 @@ namespace javax.microedition.lcdui.game
                 defineCollisionRectangle(0, 0, frameWidth, frameHeight);
 
             }
-            int previousSize = this.oldSize;
+            int previousSize = this.rawFrameCount;
             if (image != null)
             {
-                this.oldSize = (image.getWidth() / this.rawWidth) * (image.getHeight() / this.rawHeight);
+                this.rawFrameCount = (image.getWidth() / this.rawWidth) * (image.getHeight() / this.rawHeight);
             }
             else
             {
-                this.oldSize = frames;
+                this.rawFrameCount = frames;
             }
 
-            pics = new Image[oldSize];
-            pics_pixels = new Color[oldSize][];
+            pics = new Image[rawFrameCount];
+            pics_pixels = new Color[rawFrameCount][];
 
-            for (int j = 0; j < oldSize; j++)
+            for (int j = 0; j < rawFrameCount; j++)
             {
-                int i = image.getWidth() / frameWidth;
-                int k = j % i;
-                int l = j / i;
-                int i1 = frameWidth * k;
-                int j1 = frameHeight * l;
+                int framesPerRow = image.getWidth() / frameWidth;
+                int col = j % framesPerRow;
+                int row = j / framesPerRow;
+                int frameX = frameWidth * col;
+                int frameY = frameHeight * row;
 
                 pics_pixels[j] = new Color[frameWidth * frameHeight];
-                Rectangle daux = new Rectangle(i1, j1, frameWidth, frameHeight);
+                Rectangle frameRect = new Rectangle(frameX, frameY, frameWidth, frameHeight);
                 // Each frame keeps its own copy of the pixel colours for pixel collision, as well
                 // as its own texture for drawing.
-                image.GetData<Color>(0, daux, pics_pixels[j], 0, frameWidth * frameHeight);
+                image.GetData<Color>(0, frameRect, pics_pixels[j], 0, frameWidth * frameHeight);
                 pics[j] = new Image(image.GraphicsDevice, frameWidth, frameHeight, image.LevelCount, image.TextureUsage, image.Format);
                 pics[j].SetData<Color>(pics_pixels[j]);
             }
@@ -925,7 +925,7 @@ namespace javax.microedition.lcdui.game
 
         public int getRawFrameCount()
         {
-            return oldSize;
+            return rawFrameCount;
         }
 
         public int[] getFrameSequence()
@@ -1030,11 +1030,11 @@ namespace javax.microedition.lcdui.game
             {
                 for (int i = 0; i < lmanager.size(); i++)
                 {
-                    var ag = lmanager.getLayerAt(i);
+                    var layer = lmanager.getLayerAt(i);
 
-                    if ((object)ag.GetType().BaseType == SPRITETYPE)
+                    if ((object)layer.GetType().BaseType == SPRITETYPE)
                     {
-                        Sprite tryThisObject = (Sprite)ag;
+                        Sprite tryThisObject = (Sprite)layer;
                         if (tryThisObject != null && !tryThisObject.Equals(this))
                         {
                             int adjustX, adjustY;
@@ -1114,21 +1114,21 @@ namespace javax.microedition.lcdui.game
             // sprites once for this whole step. Later calls reuse that list instead of scanning
             // the layer manager again.
             this.checkDone = false;
-            float hgf = 0;
+            float maxSpeed = 0;
             // The movement is split into unit steps along the larger speed axis. For example,
-            // xspeed 6 and yspeed -3 give hgf 6, so each step is dx 1 and dy -0.5. A hgf below 1
-            // is raised to 1, so a slow sprite never steps further than its speed.
-            hgf = System.Math.Max(System.Math.Abs(getXspeed()), System.Math.Abs(getYspeed()));
-            if (hgf == 0)
+            // xspeed 6 and yspeed -3 give maxSpeed 6, so each step is dx 1 and dy -0.5. A maxSpeed
+            // below 1 is raised to 1, so a slow sprite never steps further than its speed.
+            maxSpeed = System.Math.Max(System.Math.Abs(getXspeed()), System.Math.Abs(getYspeed()));
+            if (maxSpeed == 0)
             {
                 return;
             }
-            if (hgf < 1)
+            if (maxSpeed < 1)
             {
-                hgf = 1;
+                maxSpeed = 1;
             }
-            float dx = getXspeed() / hgf;
-            float dy = getYspeed() / hgf;
+            float dx = getXspeed() / maxSpeed;
+            float dy = getYspeed() / maxSpeed;
             float Mx = 0.0f, My = 0.0f;
             this.nearObj.Clear();
             // Each step tests the tile layer first and then nearby sprites. The non-short-circuit
@@ -1187,17 +1187,17 @@ namespace javax.microedition.lcdui.game
                             {
                                 break;
                             }
-                            hgf = System.Math.Max(System.Math.Abs(getXspeed()), System.Math.Abs(getYspeed()));
-                            if (hgf < 0.5)
+                            maxSpeed = System.Math.Max(System.Math.Abs(getXspeed()), System.Math.Abs(getYspeed()));
+                            if (maxSpeed < 0.5)
                             {
                                 break;
                             }
-                            if (hgf < 1)
+                            if (maxSpeed < 1)
                             {
-                                hgf = 1;
+                                maxSpeed = 1;
                             }
-                            dx = getXspeed() / hgf;
-                            dy = getYspeed() / hgf;
+                            dx = getXspeed() / maxSpeed;
+                            dy = getYspeed() / maxSpeed;
                         }
                     }
                 }
