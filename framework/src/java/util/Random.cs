@@ -24,11 +24,6 @@ namespace java.util
             this.seed = (seed ^ MULTIPLIER) & MASK;
         }
 
-        public void setSeed(double seed)
-        {
-            setSeed((long)seed);
-        }
-
         /// <summary>
         /// Steps the generator and returns its top bits; the low bits of an LCG repeat too soon.
         /// </summary>

@@ -24,7 +24,7 @@ namespace com.RP.custom
 		
 		public static void push_Hitted_items(int item){ 
 			if(hitted_items != null)
-				hitted_items.push(  int.Parse("" + item) );
+				hitted_items.push(  item );
 		}
 		
 		public ballclass(Image image) : base(image) {

@@ -120,10 +120,10 @@ namespace com.RP.custom
             {
                 entity.randNum = new java.util.Random();
                 // The shared static generator is seeded with the current time once.
-                entity.randNum.setSeed((double)java.lang.system.currentTimeMillis());
+                entity.randNum.setSeed(java.lang.system.currentTimeMillis());
             }
             isLOOSER = false;
-            int[] intro_data = { 0, 0, 1, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 5, 6, 6, 6, 6, 7, 7, 7, 8, 8, 8, 9, 9, 9, TRIPPING_ID, TRIPPING_ID, TRIPPING_ID, HAPPY_ID, HAPPY_ID, HAPPY_ID, SAD_ID, SAD_ID, SAD_ID, STOP_ID, STOP_ID, STOP_ID, FAULT_ID, FAULT_ID, FAULT_ID, 15, 15, 15, 16, 16, 16, 17, 17, 17, 18, 18, 18, 19, 19, 19, 20, 20, 20, 21, 21, 21, 22, 22, 22, 23, 23, 23, 24, 24, 24, 25, 25, 25, 26, 26, 26, 27, 27, 27, 28, 28, 28, 29, 29, 29, 30, 30, 30, 31, 31, 31, 32, 32, 32, 33, 33, 33, 34, 34, 34, 35, 35, 35, 36, 36, 36, 37, 37, 37, 38, 38, 38, 39, 39, 39, 40, 40, 40, 41, 41, 41, 42, 42, 42, 43, 43, 43, 44, 44, 44, 44, 44 };
+            int[] intro_data = { 0, 0, 1, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 5, 6, 6, 6, 6, 7, 7, 7, 8, 8, 8, 9, 9, 9, 10, 10, 10, 11, 11, 11, 12, 12, 12, 13, 13, 13, 14, 14, 14, 15, 15, 15, 16, 16, 16, 17, 17, 17, 18, 18, 18, 19, 19, 19, 20, 20, 20, 21, 21, 21, 22, 22, 22, 23, 23, 23, 24, 24, 24, 25, 25, 25, 26, 26, 26, 27, 27, 27, 28, 28, 28, 29, 29, 29, 30, 30, 30, 31, 31, 31, 32, 32, 32, 33, 33, 33, 34, 34, 34, 35, 35, 35, 36, 36, 36, 37, 37, 37, 38, 38, 38, 39, 39, 39, 40, 40, 40, 41, 41, 41, 42, 42, 42, 43, 43, 43, 44, 44, 44, 44, 44 };
             intro = new Sprite(Image.createImage("runner/intro_anim"), 150, 123);
 
             intro.setFrameSequence(intro_data);
@@ -152,7 +152,7 @@ namespace com.RP.custom
 		            new int[] {  4 },//READY
 		            new int[] {  5 },//SET
 		            new int[] {  6, 7,  8,  9 },//GO
-		            new int[] { TRIPPING_ID,HAPPY_ID, SAD_ID, STOP_ID, FAULT_ID, 15, 16, 17, 18, 19, 20, 21 },//RUN
+		            new int[] { 10,11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21 },//RUN
 		            new int[] { 0 },//DOWN
 		            new int[] { 65 },//FALL
 		            new int[] { 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32, 33, 34, 35, 36, 37, 38, 39, 40, 41 },//JUMP
@@ -166,8 +166,8 @@ namespace com.RP.custom
 		        }
             };
 
-            VelTable = new int[]{ 0,2, 4, 7, 7,TRIPPING_ID,TRIPPING_ID,TRIPPING_ID,
-                                                                    HAPPY_ID,SAD_ID,STOP_ID,FAULT_ID,FAULT_ID, 
+            VelTable = new int[]{ 0,2, 4, 7, 7,10,10,10,
+                                                                    11,12,13,14,14, 
                                                                     15, 15,16,16,16,16};
         }
         public PlayerIndex getPlayer()

@@ -462,7 +462,7 @@ namespace com.RP.gui
 			if (randNum == null) 
 			{
 				randNum = new java.util.Random();
-				randNum.setSeed((double)system.currentTimeMillis());
+				randNum.setSeed(system.currentTimeMillis());
 			}
 			
 			hide = false;

@@ -9,7 +9,7 @@ namespace com.RP.tools
 		/// Tile collision flags are bit masks, so one cell can combine a slope bit with a wall
 		/// side, as 0x10|2 for a left slope.
 		/// </summary>
-		private static sbyte UP = 1, LEFT = 2, DOWN = 4, RIGHT = 8, SLOPELEFT = (sbyte)0x10, SLOPERIGHT = 0x20;
+		private static sbyte UP = 1, LEFT = 2, DOWN = 4, RIGHT = 8, SLOPELEFT = 0x10, SLOPERIGHT = 0x20;
 		/// <summary>
 		/// Layer tags appended to the level name; index 2 selects the layer read without the +1
 		/// shift.
@@ -61,9 +61,9 @@ namespace com.RP.tools
 	    			id = savedgame.addRecord(bytes, 0, bytes.Length);
 	    		}
 	    		id = savedgame.getNumRecords();
-	    	}catch(Exception i) {
-    			Console.WriteLine(i.Message);
-    			Console.WriteLine(i.StackTrace);
+	    	}catch(Exception e) {
+    			Console.WriteLine(e.Message);
+    			Console.WriteLine(e.StackTrace);
     		}
 	    }
 	    
@@ -79,8 +79,7 @@ namespace com.RP.tools
     		
     		if(record != null){
     			System.Text.Encoding encoding = System.Text.Encoding.ASCII;
-    			String savetext = encoding.GetString(record, 0, record.Length);
-    			return savetext;
+    			return encoding.GetString(record, 0, record.Length);
     		}
     		
     		    		
@@ -92,20 +91,20 @@ namespace com.RP.tools
 	    /// and width*height cell bytes in row order. Any exception, including reaching the end of
 	    /// the stream before the level name, yields an empty 0x0 array.
 	    /// </summary>
-	    private static byte[,] loadLevelLayer(System.IO.FileStream i, String levelName, int mode) {
+	    private static byte[,] loadLevelLayer(System.IO.FileStream stream, String levelName, int mode) {
 	        int width, height , f, run;
 	        byte[] data;
 	        byte temp;
 	        byte[,] array;
 	        byte[] tem;
-	        byte temp2;
+	        byte block;
 	        
 	        try {
 
 	            run = 0;
 	            data = new byte[1];
 	            while (true) {
-	                if(i.Read(data, 0, 1) < 1) throw new System.IO.EndOfStreamException();
+	                if(stream.Read(data, 0, 1) < 1) throw new System.IO.EndOfStreamException();
 	                // A mismatch resets the match to the start without rechecking the current byte
 	                // against the first character, so a tag whose first letter repeats inside it
 	                // can be missed.
@@ -120,30 +119,30 @@ namespace com.RP.tools
 	            temp = 0;
 	            // Cast to byte, so the size is always 0..255 and the negative checks below never
 	            // fire.
-	            temp = (byte)i.ReadByte();
+	            temp = (byte)stream.ReadByte();
 	            width = temp;
 	            if(width < 0)
 	                width = temp + 256;
 	
-	            temp = (byte)i.ReadByte();
+	            temp = (byte)stream.ReadByte();
 	            height = temp;
 	            if(height < 0)
 	                height = temp + 256;
 
 	            array = new byte[width, height];
 	            tem = new byte[1];
-	            temp2 = 0;
+	            block = 0;
 	
 	            for ( f = 0; f < height; f++)
 	                for (run = 0; run < width; run++) {
-	                    i.Read(tem, 0, 1);
-	                    temp2 = tem[0];
+	                    stream.Read(tem, 0, 1);
+	                    block = tem[0];
  
   		            // Mode 1 shifts every cell by one, wrapping 255 to 0.
   		            if(mode == 1)
-                                array[run,f] = temp2 = (byte)(temp2 + 1);
+                                array[run,f] = block = (byte)(block + 1);
 	                    else
-	                        array[run,f] = temp2;
+	                        array[run,f] = block;
 	            
 	            		// Cells 128 and 129 are turned into slope flags, as 128 becomes 0x10|2 and
 	            		// 129 becomes 0x10|8.
@@ -158,18 +157,17 @@ namespace com.RP.tools
 	            
 	        }catch(Exception){}
 
-	        byte[,] arraye = new byte[0,0];
-	        return arraye;
+	        return new byte[0,0];
 	    }
 	
-	    public static byte[,] getTileMap(System.IO.FileStream i, String levelName, int l) {
+	    public static byte[,] getTileMap(System.IO.FileStream stream, String levelName, int l) {
 	    	int mode = 1;
 	    	
 			if(l == 2)
 				mode = 0;
 	        // Layer tag and "!" complete the marker searched for, as name "L1" with l = 0 gives
 	        // "L1B!".
-	        return loadLevelLayer(i, levelName + ltag[l] + "!", mode);
+	        return loadLevelLayer(stream, levelName + ltag[l] + "!", mode);
 	    }
 	
 	    /// <summary>
@@ -244,7 +242,7 @@ namespace com.RP.tools
             		int Y_DELTA = ((ROW_CURRENT + 1) * ch) - cYEnd - ( medioBASE - i - ( TILE_CURRENT_LEFT * cw ) );
 					if(Y_DELTA  < 0)
 						sprite.move(0, Y_DELTA);
-					res = (int)DOWN;
+					res = DOWN;
 	            	break;
 				}
 				
@@ -253,7 +251,7 @@ namespace com.RP.tools
             		int Y_DELTA = ((ROW_CURRENT + 1) * ch) - cYEnd - ( medioBASE + i  - ( TILE_CURRENT_RIGHT * cw ) );
 					if(Y_DELTA  < 0)
 						sprite.move(0, Y_DELTA);
-					res = (int)DOWN;
+					res = DOWN;
 	            	break;
 				}
 	            
@@ -283,7 +281,7 @@ namespace com.RP.tools
 	                    y_delta += -(cYEnd % ch);
 	                    cYStart += y_delta;
 	                    cYEnd += y_delta;
-	                    res = (int) DOWN;
+	                    res = DOWN;
 	                }
 	                
 	                tilecollisions = lay.getCell(TILE_CURRENT, ROW_CURRENT_DOWN);
@@ -292,7 +290,7 @@ namespace com.RP.tools
 		                    y_delta += ch - (cYStart % ch);
 		                    cYStart += y_delta;
 		                    cYEnd += y_delta;
-		                    res = (int) UP;
+		                    res = UP;
 		                }
 		                
 
@@ -331,7 +329,7 @@ namespace com.RP.tools
 						x_delta += -(cXEnd % cw);
 						cXStart += x_delta;
 						cXEnd += x_delta;
-						res = (int) RIGHT;
+						res = RIGHT;
 					}
 				
 					tilecollisions = lay.getCell(TILE_CURRENT_LEFT, ROW_CURRENT);
@@ -340,7 +338,7 @@ namespace com.RP.tools
 							x_delta += cw - (cXStart % cw);
 							cXStart += x_delta;
 							cXEnd += x_delta;
-							res = (int) LEFT;
+							res = LEFT;
 						}
 						
 						if (x_delta != 0){
@@ -426,16 +424,16 @@ namespace com.RP.tools
 			
 			if(sprite.getXspeed() != 0
 				&& sprite.getYspeed() != 0){
-				dist = (float)System.Math.Min( System.Math.Abs(sprite.getXspeed()), System.Math.Abs(sprite.getYspeed()) );
+				dist = System.Math.Min( System.Math.Abs(sprite.getXspeed()), System.Math.Abs(sprite.getYspeed()) );
 			}
 			else{
-				dist = (float)System.Math.Max( System.Math.Abs(sprite.getXspeed()), System.Math.Abs(sprite.getYspeed()) );
+				dist = System.Math.Max( System.Math.Abs(sprite.getXspeed()), System.Math.Abs(sprite.getYspeed()) );
 			}
 			if(dist == 0)
 				return Microsoft.Xna.Framework.Vector2.Zero;
 
-			int movePerStepX = (int)(((float)sprite.getXspeed() / dist) * 100);
-			int movePerStepY = (int)(((float)sprite.getYspeed() / dist) * 100);
+			int movePerStepX = (int)((sprite.getXspeed() / dist) * 100);
+			int movePerStepY = (int)((sprite.getYspeed() / dist) * 100);
 			
 			float sX1 = sprite.getX();
 			float sY1 = sprite.getY();
@@ -453,9 +451,7 @@ namespace com.RP.tools
 			
 			Microsoft.Xna.Framework.Vector2 move = Microsoft.Xna.Framework.Vector2.Negate( sprite.getCollisionNormal() );
 			
-			Microsoft.Xna.Framework.Vector2 DeltaPush = new Microsoft.Xna.Framework.Vector2( backStepX, backStepY );
-			
-			return DeltaPush;
+			return new Microsoft.Xna.Framework.Vector2( backStepX, backStepY );
 			
 		}
 
