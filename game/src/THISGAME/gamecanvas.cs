@@ -41,10 +41,10 @@ namespace THISGAME
         #region VARIABLES
 
         /// <summary>
-        /// Used as a number of seconds: the great-start bonus and the pickup bonus both add a
-        /// TimeSpan of numPowerups seconds, which matches their "+15 sec" bubbles.
+        /// The great-start bonus and the pickup bonus both add a TimeSpan of bonusSeconds seconds,
+        /// which matches their "+15 sec" bubbles.
         /// </summary>
-        const int numPowerups = 15;
+        const int bonusSeconds = 15;
         const short screenW = 1280;
         const short screenH = 720;
         const short width_layer = 1280;
@@ -629,8 +629,7 @@ namespace THISGAME
             {
                 for (int y = 0; y < array.GetLength(1); y++)
                 {
-                    int temp = array[x, y];
-                    tilelayer.setCell(x, y, temp);
+                    tilelayer.setCell(x, y, array[x, y]);
                 }
             }
             return tilelayer;
@@ -678,8 +677,7 @@ namespace THISGAME
         // PER I TASTI
         private int getMyKey(int kc)
         {
-            int key = 0;
-            key = base.getGameAction(kc);
+            int key = base.getGameAction(kc);
             // Turns the game action into a single bit (shift binds tighter than &) and keeps it
             // only if it is fire or one of the four directions; any other action gives 0.
             key = 1 << key & (GameCanvas.FIRE_PRESSED | GameCanvas.LEFT_PRESSED | GameCanvas.RIGHT_PRESSED | GameCanvas.UP_PRESSED | GameCanvas.DOWN_PRESSED);
@@ -848,7 +846,7 @@ namespace THISGAME
 
 
                 // The first tap once SET is over starts the run. If it lands while the GO banner
-                // is showing, it adds numPowerups seconds and award 0.
+                // is showing, it adds bonusSeconds seconds and award 0.
                 if (!GO && StarteR_STATUS != StarteR_SET)
                 {
                     if (taptapValue > 0)
@@ -858,7 +856,7 @@ namespace THISGAME
                         taptapValue = 0;
                         if (StarteR_STATUS == StarteR_GO)
                         {
-                            thisLevelTime += new TimeSpan(0, 0, numPowerups);
+                            thisLevelTime += new TimeSpan(0, 0, bonusSeconds);
                             bubbleMessage.Add(new thebubble("GREAT START!!", 60, 40));
                             bubbleMessage.Add(new thebubble("+15 sec", 90, 0));
                             awards.notifyAwardAchieved(0);
@@ -1126,17 +1124,17 @@ namespace THISGAME
                 TRUELEVEL++;
                 OVERRALLDISTANCE += DISTANCE;
                 continueGame = new gameStatus(TRUELEVEL, OVERRALLDISTANCE, residualTime, TAPTAPMODE);
-                string dadada = TRUELEVEL + ";" + OVERRALLDISTANCE + ";" + (int)residualTime.TotalSeconds + ";" + TAPTAPMODE.ToString() + ";DUMMY";
-                awards.setData(dadada);
+                string continueData = TRUELEVEL + ";" + OVERRALLDISTANCE + ";" + (int)residualTime.TotalSeconds + ";" + TAPTAPMODE.ToString() + ";DUMMY";
+                awards.setData(continueData);
             }
             level = TRUELEVEL % levelBunch.GetLength(0);
-            float hazard = 1f;
+            float speedFactor = 1f;
             if (TAPTAPMODE)
-                hazard = 0.7f;
+                speedFactor = 0.7f;
             // The speed factor is 1.0, or 0.7 in tap mode, plus 0.3 for each full cycle of five
             // stages (integer division). For example, TRUELEVEL 7 in tap mode plays stage 7 % 5 =
             // 2 at 0.7 + 0.3*1 = 1.0.
-            runner.doubleSpeed = hazard + (0.3f * (TRUELEVEL / levelBunch.GetLength(0)));
+            runner.doubleSpeed = speedFactor + (0.3f * (TRUELEVEL / levelBunch.GetLength(0)));
             if (isBonusGame)
                 runner.doubleSpeed = 1.7f;
 
@@ -1257,9 +1255,7 @@ namespace THISGAME
             {
                 for (int j = 0; j < rows; j++)
                 {
-                    int curEnt;
-
-                    curEnt = getEntity(i, j);
+                    int curEnt = getEntity(i, j);
 
                     if (TAPTAPMODE)
                         if (curEnt - 1 == 23 || curEnt - 1 == 26 || curEnt - 1 == 24)
@@ -1364,8 +1360,8 @@ namespace THISGAME
                     // that cell, and the cell is then cleared.
                     if (entityMap[i, j] == 254)
                     {
-                        rendezvous[0] = i * 50;
-                        rendezvous[1] = (j - 1) * 50;
+                        rendezvous[0] = i * cW;
+                        rendezvous[1] = (j - 1) * cH;
                         entityMap[i, j] = 0;
                     }
 
@@ -1401,7 +1397,7 @@ namespace THISGAME
 
             FileStream sw = getResourceAsStream(gfxpath + Map);
             string map_top;
-            byte[,] tempMAP, tempCol, tempEnt;
+            byte[,] tempTile, tempCol, tempEnt;
             int cols = 0, rows = 0, rC = 0;
             for (rC = 0; rC < levelBunch[level].Length; rC++)
             {
@@ -1414,7 +1410,7 @@ namespace THISGAME
             sw.Close();
             sw.Dispose();
 
-            tempMAP = new byte[cols, rows];
+            tempTile = new byte[cols, rows];
             tempCol = new byte[cols, rows];
             tempEnt = new byte[cols, rows];
             int h = 0;
@@ -1428,7 +1424,7 @@ namespace THISGAME
                 // the column, so each map's block lands as whole columns starting at column h /
                 // rows. For example, with 14 rows, a 10-column map fills flat 0–139 and the next
                 // map starts at 140, which is column 10.
-                Array.Copy(tempMap, 0, tempMAP, h, tempMap.Length);
+                Array.Copy(tempMap, 0, tempTile, h, tempMap.Length);
 
                 tempMap = getTileMap(sw, map_top, "MIDDLE");
                 Array.Copy(tempMap, 0, tempCol, h, tempMap.Length);
@@ -1443,8 +1439,8 @@ namespace THISGAME
             }
 
 
-            first_layer = setLayer(tempMAP, 50, 50);
-            collision_layer = setLayer(tempCol, 50, 50);
+            first_layer = setLayer(tempTile, cW, cH);
+            collision_layer = setLayer(tempCol, cW, cH);
             entityMap = tempEnt;
         }
         #endregion MAP LOAD
@@ -1668,13 +1664,13 @@ namespace THISGAME
         /// </summary>
         private void activateEntity(int ent, int co, int ro)
         {
-            Obstacle temporaneo = (Obstacle)obstacle.clone();
+            Obstacle temporaneo = obstacle.clone();
             if (ent == 100) ent = 41;
             if (ent == 101) ent = 21;
             if (ent == 102) ent = 23;
             if (ent == 16) ent = 19;
             temporaneo.setType(ent - 1);
-            temporaneo.setPosition(co * 50, ((ro + 1) * 50) - obstacle.getHeight() + 10);
+            temporaneo.setPosition(co * cW, ((ro + 1) * cH) - obstacle.getHeight() + 10);
             temporaneo.setVisible(true);
 
             // The obstacle goes in just ahead of the runner's index in the layer list, or at the
@@ -1690,9 +1686,7 @@ namespace THISGAME
 
         private int getEntity(int x, int y)
         {
-            int result = -1;
-            result = entityMap[x, y];
-            return result;
+            return entityMap[x, y];
         }
 
         #region TIMELINE
@@ -1939,7 +1933,7 @@ namespace THISGAME
                                     {
                                         if (TRUELEVEL <= 30)
                                         {
-                                            thisLevelTime += new TimeSpan(0, 0, numPowerups);
+                                            thisLevelTime += new TimeSpan(0, 0, bonusSeconds);
                                             bubbleMessage.Add(new thebubble("+15 sec", 120, 0));
                                         }
                                         else
@@ -2121,28 +2115,26 @@ namespace THISGAME
             int clipW = g.getClipWidth();
             int clipH = g.getClipHeight();
 
-            g.drawImage((Texture2D)hud, P1deckX, P1deckY,20);
+            g.drawImage(hud, P1deckX, P1deckY,20);
 
             // The speed bar image is clipped to a 190x32 window and slides right by the runner's
             // inertia times 5.
             g.setClip(P1deckX + 6, P1deckY + 97, 190, 32);
-            g.drawImage((Texture2D)hud_speed, P1deckX - hud_speed.getWidth() + 20 + 6 + runners[0].inertia * 5, P1deckY + 97,20);
+            g.drawImage(hud_speed, P1deckX - hud_speed.getWidth() + 20 + 6 + runners[0].inertia * 5, P1deckY + 97,20);
             g.setClip(clipX, clipY, clipW, clipH);
 
-            g.drawImage((Texture2D)mapbar, 370, 65,20);
+            g.drawImage(mapbar, 370, 65,20);
             foreach (float pointerCheck in checkPoints)
             {
-                float pufc = (float)pointerCheck;
                 // A checkpoint at fraction f is drawn at 390 + f*(map bar width - 40), centred on
                 // its own width. For example, with a 540-pixel bar, f = 0.5 lands at 390 + 250 =
                 // 640.
-                g.drawImage((Texture2D)checkpoint, 390 + (int)(pufc * (((Texture2D)mapbar).Width - 40)) - (checkpoint.getWidth() / 2), P1deckY,20);
+                g.drawImage(checkpoint, 390 + (int)(pointerCheck * (mapbar.Width - 40)) - (checkpoint.getWidth() / 2), P1deckY,20);
             }
-            g.drawImage((Texture2D)star, 390 + (int)((runners[0].getX() / (mapCol * 50)) * (((Texture2D)mapbar).Width - 40)) - (star.getWidth() / 2), 75,20);
+            g.drawImage(star, 390 + (int)((runners[0].getX() / (mapCol * cW)) * (mapbar.Width - 40)) - (star.getWidth() / 2), 75,20);
 
-            float fwspeed = runners[0].getXspeed();
             // The shown speed is the horizontal speed times 3, cut to an integer.
-            float fbspeed = fwspeed * 3f;
+            float fbspeed = runners[0].getXspeed() * 3f;
             font.getFont("led_numbers_r").drawstring(g, ((int)fbspeed).ToString(), 227, 144);
 
             font.getFont("led_numbers").drawstring(g, string.Format("{0:00}", PlayerTime.Minutes), P1deckX + timer_pos[0][0], P1deckY + timer_pos[0][1]);
@@ -2151,7 +2143,7 @@ namespace THISGAME
             font.getFont("led_numbers").drawstring(g, string.Format("{0:0}", PlayerTime.Milliseconds / 100), P1deckX + timer_pos[4][0], P1deckY + timer_pos[4][1]);
             if (!isBonusGame)
             {
-                g.drawImage((Texture2D)distancehud, 982, P1deckY,20);
+                g.drawImage(distancehud, 982, P1deckY,20);
 
                 // DISTANCE is updated only here, at one unit per 10 pixels of x, so it keeps its
                 // last value on frames where the HUD is not drawn (rewind, or the off phase of the
@@ -2272,9 +2264,9 @@ namespace THISGAME
         /// tap sprite only moves to its next frame when the millisecond clock modulo 100 is above
         /// 40.
         /// </summary>
-        private void paintMessage(Graphics g, int sss)
+        private void paintMessage(Graphics g, int prompt)
         {
-            if (sss == 0)
+            if (prompt == 0)
             {
                 tap.setPosition((screenW - tap.getWidth()) / 2, (screenH / 2) - tap.getHeight());
                 tap.paint(g);
@@ -2282,10 +2274,10 @@ namespace THISGAME
                     tap.nextFrame();
             }
             else
-                if (sss == 1)
+                if (prompt == 1)
                 {
-                    int momo = place.getWidth() + now.getWidth() + 30;
-                    place.setPosition((screenW - momo) / 2, (screenH / 2) - place.getHeight());
+                    int pairWidth = place.getWidth() + now.getWidth() + 30;
+                    place.setPosition((screenW - pairWidth) / 2, (screenH / 2) - place.getHeight());
                     place.paint(g);
                     now.setPosition(place.getX() + place.getWidth() + 30, (screenH / 2) - now.getHeight());
                     now.paint(g);
@@ -2431,7 +2423,7 @@ namespace THISGAME
                             // cover about 120 frames of play.
                             if (pvrcounter % 2 == 0)
                             {
-                                runner cloned = (runner)runners[0].clone();
+                                runner cloned = runners[0].clone();
                                 myPVR.add(cloned);
                             }
                             pvrcounter++;
@@ -2440,17 +2432,15 @@ namespace THISGAME
                     // The camera keeps the lead runner centred near x 320, clamped between 0 and
                     // the map width minus 1280; for example, a 300-column map allows at most 15000
                     // - 1280 = 13720.
-                    int zero = 320 - (runners[lead_runner].getWidth() / 2);
+                    int runnerScreenX = 320 - (runners[lead_runner].getWidth() / 2);
 
-                    int zero2 = 22;
-
-                    layXpos = (runners[lead_runner].getX() - zero);
-                    layYpos = -zero2;
+                    layXpos = (runners[lead_runner].getX() - runnerScreenX);
+                    layYpos = -22;
                     if ((layXpos) < 0)
                         layXpos = 0;
 
-                    if ((layXpos + 1280) > mapCol * collision_layer.getCellWidth())
-                        layXpos = mapCol * collision_layer.getCellWidth() - 1280;
+                    if ((layXpos + screenW) > mapCol * collision_layer.getCellWidth())
+                        layXpos = mapCol * collision_layer.getCellWidth() - screenW;
 
                     int distpar = 0, distback = 0, c;
 
@@ -2460,38 +2450,38 @@ namespace THISGAME
                         // so the third copy's right edge meets the screen edge when the camera
                         // stops. For example, a 1000-pixel image on a 15000-pixel map scrolls
                         // (3000-1280)*13720/13720 = 1720 pixels at the end.
-                        distback = (int)(((sfondo.getWidth() * 3) - 1280) * layXpos) / ((first_layer.getColumns() * cW) - 1280);
+                        distback = (int)(((sfondo.getWidth() * 3) - screenW) * layXpos) / ((first_layer.getColumns() * cW) - screenW);
                         for (c = 0; c < 3; c++)
                         {
-                            g.drawImage((Texture2D)sfondo, -distback + (c) * sfondo.getWidth(), 0, 20);
+                            g.drawImage(sfondo, -distback + (c) * sfondo.getWidth(), 0, 20);
                             if(livello2tema[level]==2) 
                             {
                                 // The three spiral frames change every 200 ms.
-                                int aa=(int)((system.currentTimeMillis() % 600) / 200);
-                                g.drawImage((Texture2D)sf_spirale, -distback + (c) * sf_spirale.getWidth(), 0, 20);
-                                g.drawImage((Texture2D)spirale[aa], -distback + (c) * spirale[aa].getWidth(), 0, 20);
-                                g.drawImage((Texture2D)numeri, -distback + (c) * numeri.getWidth(), 0, 20);
+                                int spiralFrame=(int)((system.currentTimeMillis() % 600) / 200);
+                                g.drawImage(sf_spirale, -distback + (c) * sf_spirale.getWidth(), 0, 20);
+                                g.drawImage(spirale[spiralFrame], -distback + (c) * spirale[spiralFrame].getWidth(), 0, 20);
+                                g.drawImage(numeri, -distback + (c) * numeri.getWidth(), 0, 20);
                             }
                         }
                     }
                     else
                     {
-                        distback = (int)((sfondo.getWidth() - 1280) * layXpos) / ((first_layer.getColumns() * cW) - 1280);
-                        g.drawImage((Texture2D)sfondo, -distback, 0, 20);
+                        distback = (int)((sfondo.getWidth() - screenW) * layXpos) / ((first_layer.getColumns() * cW) - screenW);
+                        g.drawImage(sfondo, -distback, 0, 20);
                         if(livello2tema[level]==1) 
                         {
                             // The sky animation switches between its two frames every 500 ms.
-                            int aa=(int)((system.currentTimeMillis() % 1000) / 500);
-                            anim_cielo.setFrame(aa);
+                            int skyFrame=(int)((system.currentTimeMillis() % 1000) / 500);
+                            anim_cielo.setFrame(skyFrame);
                             anim_cielo.setPosition(-distback, 0);
                             anim_cielo.paint(g);
                         }
                     }
                     // The parallax strip is 12 copies wide at y 240 and scrolls the same way,
                     // across its whole width minus 1280.
-                    distpar = (int)((parallasse.getWidth()*12 - 1280) * layXpos) / ((first_layer.getColumns() * cW) - 1280);
+                    distpar = (int)((parallasse.getWidth()*12 - screenW) * layXpos) / ((first_layer.getColumns() * cW) - screenW);
                     for (c = 0; c < 12; c++)
-                        g.drawImage((Texture2D)parallasse, -distpar + (c) * parallasse.getWidth(), 240, 20);
+                        g.drawImage(parallasse, -distpar + (c) * parallasse.getWidth(), 240, 20);
 
                     trails.paint(g,(int)layXpos,(int)(layYpos)+300);
 
@@ -2659,8 +2649,7 @@ namespace THISGAME
                     {
                         // The message box's paint returns true when it closes, and the box is then
                         // dropped.
-                        bool ss = mb.paint(g);
-                        if (ss)
+                        if (mb.paint(g))
                             mb = null;
                     }
 
@@ -2769,47 +2758,46 @@ namespace THISGAME
         /// height) and one byte per cell, filling columns across each row. A mismatch restarts the
         /// match from the marker's first character.
         /// </summary>
-        private static byte[,] loadLevelLayer(FileStream i, string levelName, int mode)
+        private static byte[,] loadLevelLayer(FileStream stream, string levelName, int mode)
         {
-            int rows, cols;
-            int rowsCounter = 0;
+            int width, height;
+            int matched = 0;
             byte[] read = new byte[1];
             while (true)
             {
-                if (i.Read(read, 0, 1) < 1)
+                if (stream.Read(read, 0, 1) < 1)
                     throw new EndOfStreamException("No " + levelName + " in the map data");
-                if (read[0] == (byte)levelName.Substring(rowsCounter, 1).ToCharArray()[0])
+                if (read[0] == (byte)levelName.Substring(matched, 1).ToCharArray()[0])
                 {
-                    rowsCounter++;
-                    if (rowsCounter >= levelName.Length)
+                    matched++;
+                    if (matched >= levelName.Length)
                         break;
                     else
                         continue;
                 }
                 else
                 {
-                    rowsCounter = 0;
+                    matched = 0;
                     continue;
                 }
             }
-            int n = 0;
-            n = i.ReadByte();
-            n += i.ReadByte() * 256;
-            rows = n;
-            if (rows < 0) rows += 256;
-            n = i.ReadByte();
-            n += i.ReadByte() * 256;
-            cols = n;
-            if (cols < 0) cols += 256;
-            byte[,] map = new byte[rows, cols];
+            int n = stream.ReadByte();
+            n += stream.ReadByte() * 256;
+            width = n;
+            if (width < 0) width += 256;
+            n = stream.ReadByte();
+            n += stream.ReadByte() * 256;
+            height = n;
+            if (height < 0) height += 256;
+            byte[,] map = new byte[width, height];
             byte[] btemp = new byte[1];
             byte block = 0;
 
-            for (int y = 0; y < cols; y++)
+            for (int y = 0; y < height; y++)
             {
-                for (int x = 0; x < rows; x++)
+                for (int x = 0; x < width; x++)
                 {
-                    i.Read(btemp, 0, 1);
+                    stream.Read(btemp, 0, 1);
                     block = btemp[0];
 
                     // In mode 1 each tile byte is raised by one and 255 wraps to 0, so a stored 0
@@ -2853,11 +2841,11 @@ namespace THISGAME
         /// MAPDATA and BOUNDS layers are read raw (mode 0) and tile layers are shifted by one (mode
         /// 1). The marker is the map name, the layer name and "!", for example "Map1LOW!".
         /// </summary>
-        private static byte[,] getTileMap(FileStream i, string levelName, string what)
+        private static byte[,] getTileMap(FileStream stream, string levelName, string what)
         {
             int mode = 1;
             if ((what == "MAPDATA") || (what == "BOUNDS")) mode = 0;
-            return loadLevelLayer(i, levelName + what + "!", mode);
+            return loadLevelLayer(stream, levelName + what + "!", mode);
         }
 
         #endregion MAP LOADER
