@@ -574,9 +574,7 @@ namespace THISGAME
 
                     GraphicsDevice.Clear(Color.Black);
 
-                    Color mycolor = new Color(1.0f, 1.0f, 1.0f, alpha);
-
-                    spriteBatch.DrawString(loadingFont, "LOADING", new Vector2(580, 350), mycolor);
+                    spriteBatch.DrawString(loadingFont, "LOADING", new Vector2(580, 350), new Color(1.0f, 1.0f, 1.0f, alpha));
 
                     spriteBatch.End();
 

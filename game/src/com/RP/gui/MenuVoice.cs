@@ -12,12 +12,12 @@ namespace com.RP.gui
         public string description;
         public bool enabled;
         
-        public menuVoice(string text, Action d, string description, bool e)
+        public menuVoice(string text, Action action, string description, bool enabled)
         {
             this.text = text;
-            this.action = d;
+            this.action = action;
             this.description = description;
-            this.enabled = e;
+            this.enabled = enabled;
         }
     }
 }

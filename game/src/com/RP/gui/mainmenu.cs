@@ -560,11 +560,11 @@ namespace com.RP.gui
 							// feeds the rotation argument, so it reaches 1.5.
 							double a = System.Math.Cos(((system.currentTimeMillis() / 2) % 3141.592653589793) / 1000.0) / 20;
 							
-							float scale = 1 + (float)System.Math.Abs((float)a);
+							float scale = 1 + System.Math.Abs((float)a);
 							int tx = (int)((BACK[i].getWidth() * System.Math.Abs((float)a))/2);
 							int ty = (int)((BACK[i].getHeight() * System.Math.Abs((float)a))/2);
 							
-							g.drawImage(BACK[i], (int)POSITIONS[i].X - tx, (int)POSITIONS[i].Y - ty, Graphics.TOP | Graphics.LEFT, 0, (float)System.Math.Abs((float)a) * 30, Vector2.Zero, scale, 0xff);
+							g.drawImage(BACK[i], (int)POSITIONS[i].X - tx, (int)POSITIONS[i].Y - ty, Graphics.TOP | Graphics.LEFT, 0, System.Math.Abs((float)a) * 30, Vector2.Zero, scale, 0xff);
 						}else{
 							if (i == 1)
 							{
@@ -608,9 +608,7 @@ namespace com.RP.gui
 				{
 					// An open message box takes the whole frame, and the menu is not drawn under
 					// it.
-					bool returnvalue = message.paint(g);
-					
-					if (returnvalue == true)
+					if (message.paint(g))
 					{
 						message = null;
 					}
@@ -654,17 +652,16 @@ namespace com.RP.gui
 						TextStripe.paintAnnouncements = false;
 						
 						g.setColor(0xaa000000);
-						g.fillRect((int)0, (int)0, (int)width, (int)height);
+						g.fillRect(0, 0, width, height);
 						
 						// Splits the free width into three equal gaps. For example, a width of
 						// 1280 with two 281 px images gives (1280 - 562) / 3 = 239, so the
 						// no-button image sits at x = 239 and the one-button image at 759.
 						int isp = (width - (mode_ONEBUTTONMODE.getWidth() + mode_NOBUTTONMODE.getWidth())) / 3;
-						int isp2 = isp;
 						int imgy = (height - mode_NOBUTTONMODE.getHeight()) / 2;
 						
 						mode_NOBUTTONMODE.setPosition(isp, imgy);
-						mode_ONEBUTTONMODE.setPosition(isp + isp2 + mode_ONEBUTTONMODE.getWidth(), imgy);
+						mode_ONEBUTTONMODE.setPosition(isp + isp + mode_ONEBUTTONMODE.getWidth(), imgy);
 						
 						// Only the selected mode animates. The other is held on frame 0.
 						if (menuIdx == 1)
@@ -754,7 +751,7 @@ namespace com.RP.gui
 		/// </summary>
 		private void printButtons(Graphics g, int[] butt, string[] txt, int X, int Y)
 		{
-			int tmp = X;
+			int startX = X;
 			
 			int limit = 10;
 			int spacing = 30;
@@ -763,7 +760,7 @@ namespace com.RP.gui
 			{
 				sym.setFrame(butt[i]);
 				
-				sym.setPosition(X + Delta, (int)(Y - smallFont.getHeight()));
+				sym.setPosition(X + Delta, Y - smallFont.getHeight());
 				sym.paint(g);
 				X += sym.getWidth() + 2;
 				g.setColor(0xffffffff);
@@ -773,14 +770,14 @@ namespace com.RP.gui
 			
 			X -= spacing;
 			
-			if (X + Delta > tmp)
+			if (X + Delta > startX)
 			{
-				if ((tmp - X) > limit)
-					limit = tmp - X;
+				if ((startX - X) > limit)
+					limit = startX - X;
 				
 				Delta -= limit;
 			}
-			if (X + Delta < tmp)
+			if (X + Delta < startX)
 			{
 				
 				Delta += limit;

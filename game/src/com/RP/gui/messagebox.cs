@@ -77,8 +77,8 @@ namespace com.RP.gui
 			textshadow_dist = 2;
 			// The width is rounded down to a whole number of corniceup tiles so the top and bottom
 			// border sprites fit exactly. Example: boxw 100 with 16-pixel tiles becomes 96.
-			int mod = boxw / corniceup.getWidth();
-			boxw = mod * corniceup.getWidth();
+			int tileCount = boxw / corniceup.getWidth();
+			boxw = tileCount * corniceup.getWidth();
 			boxFont = f;
 			boxLeft = left;
 			boxTop = top;
@@ -184,7 +184,7 @@ namespace com.RP.gui
 
 		private string clearstring(string s, bool keepcodes)
 		{
-			string a = "";
+			string result = "";
 			for (int i = 0; i < s.Length; i++)
 			{
 				// Without keepcodes a "^:" centring code drops two characters and any other "^x"
@@ -194,17 +194,17 @@ namespace com.RP.gui
 					if ((s.ToCharArray())[i + 1] == ':') i += 1;
 					else i += 2;
 				}
-				else if ((s.ToCharArray())[i] != '#') a = a + (s.ToCharArray())[i];
+				else if ((s.ToCharArray())[i] != '#') result = result + (s.ToCharArray())[i];
 			}
 
-			return a;
+			return result;
 		}
 
 		private void trimTosize(string t, int index)
 		{
 			int width = 0;
 			int orig_index = index;
-			string a = "";
+			string piece = "";
 			int dots = boxFont.charWidth('.') * 3;
 			// Three dots' width is reserved so a trimmed word can take an ellipsis.
 			int fixed_boxW = boxW - (borderH * 2) - dots;
@@ -214,16 +214,16 @@ namespace com.RP.gui
 				if (t.ToCharArray()[i] != '^')
 				{
 					width += boxFont.charWidth(t.ToCharArray()[i]);
-					a = a + t.ToCharArray()[i];
+					piece = piece + t.ToCharArray()[i];
 				}
 				else
 				{
-					for (; t.ToCharArray()[i] != ':'; i++) a = a + t.ToCharArray()[i];
+					for (; t.ToCharArray()[i] != ':'; i++) piece = piece + t.ToCharArray()[i];
 				}
 				if (width >= fixed_boxW)
 				{
-					if (index == orig_index) words[orig_index] = a;
-					else words.Insert(orig_index, a);
+					if (index == orig_index) words[orig_index] = piece;
+					else words.Insert(orig_index, piece);
 					orig_index++;
 				}
 			}
@@ -234,7 +234,7 @@ namespace com.RP.gui
 			words.Clear();
 			int found = 0;
 			int prev = 0;
-			string a;
+			string chunk;
 			do
 			{
 				try
@@ -248,8 +248,8 @@ namespace com.RP.gui
 
 				// Each word keeps its trailing space, so joining the words back together restores
 				// the original spacing.
-				if (found != -1) a = Text.Substring(prev, found - prev + 1);
-				else a = Text.Substring(prev);
+				if (found != -1) chunk = Text.Substring(prev, found - prev + 1);
+				else chunk = Text.Substring(prev);
 				int found1 = 0;
 				int prev1 = 0;
 				do
@@ -258,14 +258,14 @@ namespace com.RP.gui
 					{
 						// A word is split again after every '#', and the '#' stays on the piece
 						// before it, so the piece can be recognised as ending a line.
-						found1 = a.IndexOf("#", prev1);
+						found1 = chunk.IndexOf("#", prev1);
 					}
 					catch (System.Exception)
 					{
 						found1 = -1;
 					}
-					if (found1 != -1) words.Add(a.Substring(prev1, found1 - prev1 + 1));
-					else words.Add(a.Substring(prev1));
+					if (found1 != -1) words.Add(chunk.Substring(prev1, found1 - prev1 + 1));
+					else words.Add(chunk.Substring(prev1));
 					prev1 = found1 + 1;
 				} while (found1 != -1);
 				prev = found + 1;
@@ -273,43 +273,43 @@ namespace com.RP.gui
 
 			numWords = words.Count;
 
-			string temp = "";
-			string temp1 = "";
+			string row = "";
+			string plainRow = "";
 			int fixed_boxW = boxW - (borderH * 2);
 
 			// now put it back together
 			for (int i = 0; i < words.Count; i++)
 			{
-				string c = words[i];
-				string cc = clearstring(c, true);
-				string ccc = clearstring(c, false);
+				string word = words[i];
+				string wordWithCodes = clearstring(word, true);
+				string plainWord = clearstring(word, false);
 
 				// Line width is measured on the text with codes stripped, so colour and icon codes
-				// take no space. The row itself keeps the codes in temp for paint to read.
-				if ((boxFont.stringWidth(temp1) + boxFont.stringWidth(ccc))
+				// take no space. The row itself keeps the codes for paint to read.
+				if ((boxFont.stringWidth(plainRow) + boxFont.stringWidth(plainWord))
 					>= fixed_boxW)
 				{
-					rows.Add(temp);
+					rows.Add(row);
 					if (interline) rows.Add("");
-					temp = "";
-					temp1 = "";
+					row = "";
+					plainRow = "";
 				}
 
-				temp += cc;
-				temp1 += ccc;
+				row += wordWithCodes;
+				plainRow += plainWord;
 
-				if (c.IndexOf("#", 0) != -1)
+				if (word.IndexOf("#", 0) != -1)
 				{
-					rows.Add(temp);
+					rows.Add(row);
 					if (interline) rows.Add("");
-					temp = "";
-					temp1 = "";
+					row = "";
+					plainRow = "";
 				}
 
 			}
 
 			// A final partial row is kept; an empty remainder adds no row.
-			if (temp.Length > 0) rows.Add(temp);
+			if (row.Length > 0) rows.Add(row);
 
 			numLines = rows.Count;
 		}
@@ -520,8 +520,7 @@ namespace com.RP.gui
 							else if (c == '3') symtype = 3;
 						else if (c == ':')
 						{
-							string temps = clearstring(text, false);
-							center = ((boxW - boxFont.stringWidth(temps)) >> 1) - borderH;
+							center = ((boxW - boxFont.stringWidth(clearstring(text, false))) >> 1) - borderH;
 							// The j-- makes up for the extra index skip, since the ':' code is
 							// only two characters long while the other codes are three.
 							j--;
@@ -572,9 +571,9 @@ namespace com.RP.gui
 					g.fillRect(boxLeft + boxW - borderH * 2, boxTop + borderV, borderH * 2, boxH - (borderV * 2));
 					// The scrollbar thumb height is the track height divided evenly among the
 					// pages.
-					int height1 = (boxH - (borderV * 2)) / numpages;
+					int thumbHeight = (boxH - (borderV * 2)) / numpages;
 					g.setColor(0xFFFF00FF);
-					g.fillRect(boxLeft + boxW - borderH * 2 + 1, boxTop + borderV + (curPage * height1) + 1, borderH * 2 - 2, height1);
+					g.fillRect(boxLeft + boxW - borderH * 2 + 1, boxTop + borderV + (curPage * thumbHeight) + 1, borderH * 2 - 2, thumbHeight);
 				}
 				else
 				{
