@@ -193,7 +193,7 @@ namespace javax.microedition.lcdui
         public void drawImage(Texture2D img, int x, int y, int anchor, int transform, float rotation, Vector2 origin, float scale, byte alpha, Effect effect)
         {
             draw(img, x, y, new Rectangle(0, 0, img.Width, img.Height), transform, rotation, origin, scale,
-                 new Color((byte)255, (byte)255, (byte)255, alpha), effect == null ? SpriteSortMode.Deferred : SpriteSortMode.Immediate);
+                 new Color(255, 255, 255, alpha), effect == null ? SpriteSortMode.Deferred : SpriteSortMode.Immediate);
         }
 
         /// <summary>
